@@ -1,0 +1,28 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class FilaOrdenTrabajo : MonoBehaviour
+{
+    public TMP_Text Numero;
+    public TMP_Text Fecha;
+    public TMP_Text NumeroOT;
+    public TMP_Text Patente;
+    public TMP_Text Cliente;
+    public TMP_Text Solicitante;
+    public TMP_Text Supervisor;
+    public TMP_Text Estado; 
+    [SerializeField] public Image Background;
+    [SerializeField] private GameEventIntSO EditarOrden;
+    private int idOrden;
+
+    public void SetId(int _id)
+    {
+        idOrden = _id;
+    }
+
+    public void Editar()
+    {
+        EditarOrden.Raise(idOrden);
+    }
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+[CreateAssetMenu(fileName = "SOInt", menuName = "SO/Int")]
+public class SOInt : ScriptableObject
+{
+    [SerializeField] private int Value;
+
+    public void SetInt(int num) {
+        Value = num;
+    }
+    
+    public void Subtract(int num) {
+        Value -= num;
+    }
+
+    public void Add(int num) { 
+        Value += num;
+    }
+
+    public void IncrementInt()
+    {
+        Value ++;
+    }
+    
+    public void ReduceInt(){
+        Value--;
+    }
+
+    public int GetInt() {
+        return Value;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EnablerChecker : MonoBehaviour
+{
+    void OnEnable()
+    {
+        Debug.LogWarning("AM ENABLE!");
+    }
+}

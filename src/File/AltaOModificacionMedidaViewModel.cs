@@ -1,0 +1,5 @@
+public class AltaOModificacionMedidaViewModel
+{
+    public int? Id { get; set; }
+    public string UnidadMedida { get; set; } = string.Empty;
+}

@@ -1,0 +1,5 @@
+public class AltaOModificacionPlazaViewModel
+{
+    public int? Id { get; set; }
+    public string NombrePlaza { get; set; } = string.Empty;
+}

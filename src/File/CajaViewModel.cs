@@ -1,0 +1,6 @@
+public class CajaViewModel
+{
+    public int? Id { get; set; }
+    public int IdSucursal { get; set; }
+    public string NombreCaja { get; set; } = string.Empty;
+}

@@ -1,0 +1,4 @@
+public class IdListaItemViewModel
+{
+    public int IdListaItem { get; set; }
+}

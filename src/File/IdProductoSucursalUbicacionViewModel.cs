@@ -1,0 +1,6 @@
+public class IdProductoSucursalUbicacionViewModel
+{
+    public int IdProducto { get; set; }
+    public int IdSucursal { get; set; }
+    public int IdUbicacionStock { get; set; } 
+}

@@ -1,0 +1,4 @@
+public class ListaItemPorSucursalViewModel
+{
+    public int IdSucursal { get; set; }
+}

@@ -1,0 +1,4 @@
+public class TraerProductosNegocioViewModel
+{
+    public int IdSucursal { get; set; }
+}

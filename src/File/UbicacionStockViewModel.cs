@@ -1,0 +1,7 @@
+public class UbicacionStockViewModel
+{
+    public int? Id { get; set; }
+    public string? NombreUbicacion { get; set; }
+    public int IdSucursal { get; set; }
+    public bool Estado { get; set; }
+}

@@ -1,0 +1,6 @@
+public class AltaOModificacionCategoriaViewModel
+{
+    public int? Id { get; set; }
+    public string Nombre { get; set; } = string.Empty;
+
+}

@@ -1,0 +1,18 @@
+using System;
+
+public class IdDescuentoViewModel
+{
+    public int IdDescuento { get; set; }
+}
+
+public class CrearDescuentoYRelacionarServicioViewModel
+{
+    public int IdSucursal { get; set; }
+    public string NombreDescuento { get; set; } = string.Empty;
+    public bool Estado { get; set; } = true;
+    public DateTime? FechaInicio { get; set; }
+    public DateTime? FechaTermino { get; set; }
+    public float PorcentajeDescuento { get; set; }
+    public bool SinTermino { get; set; } = true;
+    public int IdServicio { get; set; }
+}

@@ -1,0 +1,41 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class FilaProducto : MonoBehaviour
+{
+    public TMP_Text Numero;
+    public TMP_Text CodInterno;
+    public TMP_Text CodRef;
+    public TMP_Text CodProveedor;
+    public TMP_Text Nombre;
+    public TMP_Text Descripcion;
+    public TMP_Text Marca;
+    public TMP_Text Medida;
+    public TMP_Text Origen;
+    public TMP_Text OEMs;
+    public TMP_Text NPartes;
+    public TMP_Text FechaModificacion;
+
+    [SerializeField] public Image Background;
+
+    [SerializeField] GameEventIntSO modificarProducto;
+    [SerializeField] GameEventIntSO modificarNegocio;
+
+    private int idProducto;
+
+    public void SetId(int _id)
+    {
+        this.idProducto = _id;
+    }
+
+    public void ModificarProducto()
+    {
+        modificarProducto.Raise(this.idProducto);
+    }
+
+    public void ModificarNegocio()
+    {
+        modificarNegocio.Raise(this.idProducto);
+    }
+}

@@ -1,0 +1,5 @@
+public class RelacionDescuentoServicioViewModel
+{
+    public int IdDescuento { get; set; }
+    public int IdServicio { get; set; }
+}

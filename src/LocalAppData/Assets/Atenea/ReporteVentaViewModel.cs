@@ -1,0 +1,8 @@
+using System;
+
+public class ItemsVendidosRequestViewModel
+{
+    public DateTime FechaInicio { get; set; }
+    public DateTime FechaFin { get; set; }
+    public int IdSucursal { get; set; }
+}

@@ -1,0 +1,97 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ConsultarCliente : MonoBehaviour
+{
+    [SerializeField] private TMP_Text OutText;
+    [SerializeField] private TMP_InputField Contenido;
+    public GameEventStringSO Modal;
+    public TMP_Dropdown TipoCliente;
+    public GameEventStringSO ConsultarRutPersona;
+    public GameEventStringSO ConsultarRutEmpresa;
+    private string rut;
+    public Button BotonConsulta;
+    public bool defaultEmpresa = false;
+
+
+
+
+
+    private void OnEnable()
+    {
+        BotonConsulta.interactable = false;
+        if (defaultEmpresa)
+        {
+            TipoCliente.value = 1;
+            TipoCliente.RefreshShownValue();
+        }
+    }
+
+    public void CheckRut(string _rut)
+    {
+        int pos = Contenido.caretPosition;
+        _rut = _rut.Replace("-", "");
+        if (_rut.Length > 1)
+        {
+            _rut = _rut.Insert(_rut.Length - 1, "-");
+            if (_rut.Length == 3)
+            {
+                Contenido.stringPosition = Mathf.Min(pos + 2, _rut.Length);
+            }
+            else
+            {
+                Contenido.stringPosition = Mathf.Min(pos + 1, _rut.Length);
+            }
+
+        }
+        SetInput(_rut);
+
+        if (Rut.ValidaRut(_rut))
+        {
+            OutText.text = "";
+            BotonConsulta.interactable = true;
+        }
+        else
+        {
+            OutText.text = "Rut inválido";
+            BotonConsulta.interactable = false;
+        }
+    }
+    public void AssingStringValue(string _string)
+    {
+        rut = _string;
+    }
+    public void RespuestaConsulta(string _string)
+    {
+        Debug.Log("RespuestaConsulta " + _string);
+        Modal.Raise(_string);
+    }
+
+    public void ConsultarRutIngresado()
+    {
+        if (TipoCliente.value == 0)
+        {
+            ConsultarRutPersona.Raise(rut);
+
+        }
+        else if (TipoCliente.value == 1)
+        {
+            ConsultarRutEmpresa.Raise(rut);
+
+
+        }
+    }
+    public void ConsultarPersona(string rut)
+    {
+        ConsultarRutPersona.Raise(rut);
+    }
+    public void ConsultarEmpresa(string rut)
+    {
+        ConsultarRutEmpresa.Raise(rut);
+    }
+    public void SetInput(string _input)
+    {
+        Contenido.text = _input;
+    }
+}
