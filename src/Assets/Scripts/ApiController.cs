@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using SimpleJSON;
 using System;
-using BestHTTP.JSON;
 using System.Linq;
 using System.Globalization;
 using System.Diagnostics.Contracts;

@@ -1,7 +1,5 @@
-using CB.Helpers;
 using UnityEngine;
 using UnityEngine.UI;
-using Pixelplacement;
 
 public class ProveedoresHandler : MonoBehaviour
 {

@@ -1,5 +1,3 @@
-using CB.Helpers;
-using Pixelplacement;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using Ookii.Dialogs;
 using SimpleJSON;
 using System;
 using System.Collections;

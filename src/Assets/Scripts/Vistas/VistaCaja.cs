@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using UI_Controllers;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using UI_Controllers;
 using UnityEngine;
 
 /// <summary>

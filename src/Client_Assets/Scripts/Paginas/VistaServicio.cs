@@ -9,8 +9,6 @@ using SimpleJSON;
 using UnityEngine.Events;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices.ComTypes;
-using static HandleApiResponse;
-using Ookii.Dialogs;
 using UnityEngine.Networking;
 
 public class VistaServicio : MonoBehaviour

@@ -3,12 +3,10 @@ using System.Net.NetworkInformation;
 using ExcelDataReader;
 using ExcelDataReader.Exceptions;
 using Newtonsoft.Json;
-using Ookii.Dialogs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
-using static HandleApiResponse;
 using System.Linq;
 public class VistaSupervisor : MonoBehaviour
 {

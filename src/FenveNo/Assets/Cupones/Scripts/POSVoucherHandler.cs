@@ -170,7 +170,7 @@ public class POSVoucherHandler : MonoBehaviour
     }
 
     public void InicializarPaginacion(int total) {
-        paginacion = new Paginacion(totalElementos: total, elementosPorPagina, 1);
+        paginacion = new Paginacion(totalProductos: total, elementosPorPagina, 1);
         
         totalElementosText.text = total.ToString();
     }

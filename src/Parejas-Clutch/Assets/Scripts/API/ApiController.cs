@@ -717,10 +717,4 @@ public partial class ApiController : MonoBehaviour
 
     #endregion
 
-    [Serializable]
-    public class IdProductoSucursalViewModel
-    {
-        public int IdProducto { get; set; }
-        public int IdSucursal { get; set; }
-    }
 }
