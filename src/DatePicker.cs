@@ -15,7 +15,7 @@ public class DatePicker : MonoBehaviour
     private int currentMonth = DateTime.Now.Month;
     private int currentDay = DateTime.Now.Day;
 
-    private List<int> years = new List<int> { 2024, 2025 };
+    private List<int> years = new List<int>(System.Linq.Enumerable.Range(2024, DateTime.Now.Year - 2023));
     public bool preselectCurrentDay = true;
     public bool preselectFirstDayCurrentMonth = false;
 

@@ -16,7 +16,7 @@ public class Escena : IDisposable
 
     public Escena()
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "program-tests"));
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N")));
         LevantarServidor();
         Host.Reset();
         Host.Output = pantalla;

@@ -353,6 +353,7 @@ public class DataManager : MonoBehaviour
     IEnumerator EsperarTareas()
     {
         yield return new WaitUntil(() => tareasPendientes == 0);
+        CargarSucursalYCajaSeleccionadas();
         CargaArranquePanel.SetActive(false);
         CargaText.Raise("");
     }

@@ -436,7 +436,7 @@ public class PosHandler : MonoBehaviour
         }
 
         // Busca todos los ítems correspondientes al producto por ID
-        List<Item> itemsProducto = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        List<Item> itemsProducto = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
 
         if (itemsProducto.Count == 0)
         {
@@ -467,7 +467,7 @@ public class PosHandler : MonoBehaviour
     public void QuitarDescuentoProducto()
     {
         // Busca todos los ítems correspondientes al producto por ID
-        List<Item> itemsProducto = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        List<Item> itemsProducto = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
 
         if (itemsProducto.Count == 0)
         {
@@ -495,7 +495,7 @@ public class PosHandler : MonoBehaviour
     public void QuitarDescuentoServicio()
     {
         // Busca el ítem correspondiente al servicio por ID
-        Item itemServicio = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        Item itemServicio = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
 
         if (itemServicio == null)
         {
@@ -531,7 +531,7 @@ public class PosHandler : MonoBehaviour
         }
 
         // Busca el ítem correspondiente al servicio por ID
-        Item itemServicio = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        Item itemServicio = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
 
         if (itemServicio == null)
         {
@@ -980,6 +980,7 @@ public class PosHandler : MonoBehaviour
     public bool ValidarDocumento()
     {
         bool isValid = true;
+        warning = "Revisar los siguientes valores : ";
         string comentarioLista = ComentarioLista.text;
 
         CarroActual.IdSucursal = DataManager.Instance.sucursalActual.id;

@@ -336,6 +336,7 @@ public class ProductosHandler : MonoBehaviour
     public void ActualizarPagina()
     {
         LimpiarLista();
+        RespuestaConsulta("");
         if (ProductosActuales.Count == 0)
         {
             RespuestaConsulta("0 Productos encontrados.");

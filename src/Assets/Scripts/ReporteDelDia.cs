@@ -51,6 +51,7 @@ public class ReporteDelDia : MonoBehaviour
         botonPaginaAnterior.onClick.AddListener(PaginaAnterior);
         Retiros = 0;
         LimpiarTotales();
+        date.PreloadCurrentDate(); // la fecha antes de pedir (el OnEnable del DatePicker hijo corre después)
         SolicitarListaVentas();
     }
 

@@ -652,7 +652,7 @@ public class FacturaHandler : MonoBehaviour
 
         if(!ValidacionesGenerales())
         {
-            return ValidacionesGenerales();
+            return false;
         }
 
         return valid;
@@ -684,7 +684,7 @@ public class FacturaHandler : MonoBehaviour
 
         if(!ValidacionesGenerales())
         {
-            return ValidacionesGenerales();
+            return false;
         }
 
         return valid;

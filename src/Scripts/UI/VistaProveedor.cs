@@ -74,6 +74,7 @@ public class VistaProveedor : MonoBehaviour
 
     public void LimpiarEmpresa()
     {
+        rutProveedor = "";
         rutEmpresa.text = "";
         razonSocial.text = "";
         ResultadoEmpresa.text = "";
@@ -88,6 +89,7 @@ public class VistaProveedor : MonoBehaviour
 
         LimpiarLista(ProductosTransform);
         LimpiarLista(ProductosProveedorTransform);
+        ProductosProveedor = new List<Producto>();
         AjustarAlturaRectTransform(alturaConBuscarEmpresa);
         LimpiarBuscador();
         LimpiarEmpresa();

@@ -50,6 +50,7 @@ public class PrinterSelector : MonoBehaviour
     void Start()
     {
         LoadPrinters();
+        LoadLastSelectedPrinter(); // OnEnable corre antes que Start: la lista aún no tenía impresoras
     }
 
     public void DesactivarBotones()
@@ -353,7 +354,7 @@ public class PrinterSelector : MonoBehaviour
             return;
         }
 
-        PaperSize customPaperSize = new PaperSize("Custom75mm", 275, 0);
+        PaperSize customPaperSize = new PaperSize("Custom75mm", 275, 1169); // alto de página: con 0 la hoja sale vacía
         printDocument.DefaultPageSettings.PaperSize = customPaperSize;
         printDocument.DefaultPageSettings.Margins = new Margins(5, 5, 5, 5);
 
@@ -495,7 +496,7 @@ public class PrinterSelector : MonoBehaviour
             return;
         }
 
-        PaperSize customPaperSize = new PaperSize("Custom75mm", 290, 0);
+        PaperSize customPaperSize = new PaperSize("Custom75mm", 290, 1169); // alto de página: con 0 la hoja sale vacía
         printDocument.DefaultPageSettings.PaperSize = customPaperSize;
         printDocument.DefaultPageSettings.Margins = new Margins(5, 7, 5, 7);
 
@@ -715,7 +716,7 @@ public class PrinterSelector : MonoBehaviour
             return;
         }
 
-        PaperSize customPaperSize = new PaperSize("Custom75mm", 295, 0);
+        PaperSize customPaperSize = new PaperSize("Custom75mm", 295, 1169); // alto de página: con 0 la hoja sale vacía
         printDocument.DefaultPageSettings.PaperSize = customPaperSize;
         printDocument.DefaultPageSettings.Margins = new Margins(5, 7, 5, 7);
 
@@ -846,7 +847,7 @@ public class PrinterSelector : MonoBehaviour
             return;
         }
 
-        PaperSize customPaperSize = new PaperSize("Custom75mm", 295, 0);
+        PaperSize customPaperSize = new PaperSize("Custom75mm", 295, 1169); // alto de página: con 0 la hoja sale vacía
         printDocument.DefaultPageSettings.PaperSize = customPaperSize;
         printDocument.DefaultPageSettings.Margins = new Margins(5, 7, 5, 7);
 

@@ -103,6 +103,7 @@ using UnityEngine.UI;
                     Modal.Raise(warning);
                     EstadoOT.value = 1;
                     EstadoOT.RefreshShownValue();
+                    return;
                 }
 
                 ServicioOperador.FinalizarServicios();
@@ -355,7 +356,7 @@ using UnityEngine.UI;
                 OTActual.TelefonoCliente = ClienteActual.TelefonoCliente;
                 OTActual.DireccionCliente = ClienteActual.DireccionCliente;
                 OTActual.ComunaCliente = ClienteActual.ComunaCliente;
-                OTActual.CiudadCliente = ClienteActual.ComunaCliente;
+                OTActual.CiudadCliente = ClienteActual.CiudadCliente;
                 OTActual.EmailCliente = ClienteActual.EmailCliente;
                 OTActual.TelefonoSecundarioCliente = ClienteActual.TelefonoSecundarioCliente;
 

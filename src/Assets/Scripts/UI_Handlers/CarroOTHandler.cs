@@ -171,7 +171,7 @@ public class CarroOTHandler : MonoBehaviour
 
 	public void InicializarPaginacion()
 	{
-		int totalProductos = System.Linq.Enumerable.Sum(ListaActual.Where((Item item) => item.IdTipoItem == 1), (Item item) => item.Cantidad);
+		int totalProductos = System.Linq.Enumerable.Sum(ListaActual.Where((Item item) => item.IdTipoItem != 2), (Item item) => item.Cantidad);
 		int totalServicios = System.Linq.Enumerable.Sum(ListaActual.Where((Item item) => item.IdTipoItem == 2), (Item item) => item.Cantidad);
 		int totalGeneral = totalProductos + totalServicios;
 		paginacion = new Paginacion(totalProductos, elementosPorPagina, 1);
@@ -192,6 +192,7 @@ public class CarroOTHandler : MonoBehaviour
 		ListaActual = new System.Collections.Generic.List<Item>();
 		CarroActual = new ListaItem();
 		stockActual = new System.Collections.Generic.List<Item>();
+		stockRecibido = new System.Collections.Generic.List<Item>();
 		ComentarioLista.text = "";
 		DesactivarBotones();
 		ClearList();
@@ -340,6 +341,7 @@ public class CarroOTHandler : MonoBehaviour
 		}
 		OTHandler.CambiosSinGuardar();
 		ActualizarLista();
+		AgregarServicioOperario.Raise(id);
 	}
 
 	public void AgregarItemExtraNoRegistrado(int monto, string descripcion)

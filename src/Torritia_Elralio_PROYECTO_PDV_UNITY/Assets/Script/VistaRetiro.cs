@@ -79,8 +79,8 @@ public class VistaRetiro : MonoBehaviour
         bool allOk = true;
         warning = "Revisar los siguientes valores : ";
 
-        string motivoText = MotivoRetiro_field.GetValue();
-        string receptorText = ReceptorRetiro_field.GetValue();
+        string motivoText = MotivoRetiro_field.GetInput();
+        string receptorText = ReceptorRetiro_field.GetInput();
         string montoText = MontoRetiro_field.GetValue();
 
         
@@ -104,9 +104,9 @@ public class VistaRetiro : MonoBehaviour
             warning += " Debe ingresar una descripcion del retiro,";
         }
 
-        if (montoText != "")
+        if (decimal.TryParse(montoText, out decimal monto)) // un monto que no es número cae en "no es valido" (Parse lanzaba)
         {
-            retiro.Monto = decimal.Parse(montoText);
+            retiro.Monto = monto;
         }
         else
         {

@@ -61,6 +61,7 @@ public class ReporteDeVentaHandler : MonoBehaviour
         LimpiarListaCategorias();
         LimpiarTotales();
         sucursalSeleccionada = DataManager.Instance.sucursalActual.id;
+        datePickerInicio.PreloadCurrentDate(); datePickerFin.PreloadCurrentDate(); // las fechas antes de pedir
         SolicitarReporteDeVentas();
     }
 

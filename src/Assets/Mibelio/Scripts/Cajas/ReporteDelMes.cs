@@ -63,7 +63,7 @@ public class ReporteDelMes : MonoBehaviour
 
     public void SolicitarRetirosMes()
     {
-        ApiController.Instance.TraerRetirosPorMes(DataManager.Instance.CajaActual.Id,date.GetSelectedMonth(), date.GetSelectedYear());
+        ApiController.Instance.TraerRetirosPorMes(DataManager.Instance.sucursalActual.id,date.GetSelectedMonth(), date.GetSelectedYear());
     }
 
     public void SumarTotalEnRetiros()

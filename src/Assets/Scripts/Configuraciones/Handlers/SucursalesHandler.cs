@@ -126,9 +126,9 @@ public class SucursalesHandler : MonoBehaviour
 		f.Numero.text = pos.ToString();
 		f.IdSucursal.text = s.id.ToString();
 		f.Nombre.text = s.Nombre.ToString();
-		f.Email.text = s.Contacto.email.ToString();
-		f.Telefono.text = s.Contacto.telefono_principal.ToString();
-		f.Plaza.text = s.Plaza.NombrePlaza.ToString();
+		f.Email.text = s.Contacto.email;
+		f.Telefono.text = s.Contacto.telefono_principal;
+		f.Plaza.text = s.Plaza.NombrePlaza;
 		f.SetId(s.id);
 	}
 	

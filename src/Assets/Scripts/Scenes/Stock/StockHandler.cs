@@ -50,6 +50,7 @@ public class StockHandler : MonoBehaviour
         FiltroSubcategorias.ClearOptions();
         FiltroSubcategorias.AddOptions(new List<string> { "Todas" });
         FiltroSubcategorias.value = 0; // "Todas"
+        ActualizarDropdowns(); // Start corre después del primer OnEnable: vuelve a poner las categorías que acaba de borrar
     }
 
     private void OnEnable()

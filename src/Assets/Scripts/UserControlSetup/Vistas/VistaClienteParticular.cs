@@ -149,7 +149,7 @@ public class VistaClienteParticular : MonoBehaviour
             formularioValido = false;
         }
         if(TelefonoSecundario != "" && telefono_secundario_field.CheckNumber(TelefonoSecundario))
-            clienteIngresado.telefono_principal = TelefonoSecundario;
+            clienteIngresado.telefono_secundario = TelefonoSecundario;
         else{ 
             
             if (TelefonoSecundario.Length < 8)

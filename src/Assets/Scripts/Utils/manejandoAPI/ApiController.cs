@@ -803,6 +803,7 @@ public partial class ApiController : MonoBehaviour
 
                 DataManager.Instance.listaConsultada = listaItem;
 
+                OffCargaScreen.Raise();
                 ListaRecibida.Raise();
             }
             else

@@ -70,6 +70,7 @@ public class AplicarDescuentoSucursal : MonoBehaviour
     {
         DescuentosRegistrados = DataManager.Instance.descuentosSucursal;
         DescuentosActuales = DescuentosRegistrados.Where(d => d.Estado).ToList();
+        InicializarPaginacion(DescuentosActuales.Count);
         ActualizarPagina();
         PopulatePrecioTotal();
     }
@@ -88,7 +89,6 @@ public class AplicarDescuentoSucursal : MonoBehaviour
             RespuestaConsulta("0 Descuentos en Productos encontrados.");
             return;
         }
-        InicializarPaginacion(DescuentosActuales.Count);
 
         botonPaginaAnterior.interactable = !paginacion.EsPrimeraPagina();
         botonPaginaSiguiente.interactable = !paginacion.EsUltimaPagina();

@@ -116,7 +116,7 @@ public class ExcelFileLoader : MonoBehaviour
                 var codigosInternos = new HashSet<string>(); // Para validar códigos únicos
 
                 bool isFirstRow = true;
-                int rowNumber = 1; // Para rastrear el índice fila actual
+                int rowNumber = 0; // Para rastrear el índice fila actual
 
                 while (reader.Read())
                 {
@@ -247,7 +247,7 @@ public class ExcelFileLoader : MonoBehaviour
                 var servicios = new List<Servicio>();
 
                 bool isFirstRow = true;
-                int rowNumber = 1; // Para rastrear el índice fila actual
+                int rowNumber = 0; // Para rastrear el índice fila actual
 
                 while (reader.Read())
                 {
@@ -352,7 +352,7 @@ public class ExcelFileLoader : MonoBehaviour
                 var codigosInternos = new HashSet<string>(); // Para validar códigos únicos
 
                 bool isFirstRow = true;
-                int rowNumber = 1; // Para rastrear el índice fila actual
+                int rowNumber = 0; // Para rastrear el índice fila actual
 
                 while (reader.Read())
                 {

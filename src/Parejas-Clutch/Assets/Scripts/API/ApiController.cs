@@ -67,6 +67,7 @@ public partial class ApiController : MonoBehaviour
                     DataManager.Instance.productosVenta.Add(productoResultado);
                 }
 
+                OffCargaScreen.Raise();
                 ListaProductosVentaRecibida.Raise();
             }
         }

@@ -93,6 +93,7 @@ public class FacturasNegocioHandler : MonoBehaviour
         // 2. Actualizar los valores en la interfaz
         UpdateCostoUltimaFactura();
         UpdateCostoPromedioPonderado();
+        UpdateValorTotalStock();
 
         facturasOutText.text = "";
 

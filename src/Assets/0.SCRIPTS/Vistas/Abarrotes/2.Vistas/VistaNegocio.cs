@@ -156,6 +156,7 @@ public class VistaNegocio : MonoBehaviour {
             if (PrecioVentaFinal <= 0)
             {
                 Modal.Raise("No es posible calcular IVA y Neto con un Precio de Venta menor o igual a 0.");
+                ValorNeto = IvaCalculado = 0;
                 return;
             }
 
