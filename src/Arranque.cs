@@ -288,15 +288,8 @@ public static class Arranque
         // Sucursales, plazas, cajas y colaboradores: la fila de títulos de las listas, los Campos de cada formulario
         // (con el largo que la escena les daba) y el buscador de RUT de la vista de colaborador
         SucursalesHandler sucursales = (SucursalesHandler)escena[nameof(SucursalesHandler)];
-        foreach (Transform lista in new[] { sucursales.SucursalesTransform, sucursales.PlazasTransform, sucursales.CajasTransform, ((ColaboradoresHandler)escena[nameof(ColaboradoresHandler)]).ColumnTransform })
-            new GameObject("Encabezado").transform.SetParent(lista);
-        foreach (Component vista in new[] { "VistaSucursal", "VistaPlaza", "VistaCaja", "VistaColaborador" }.Select(n => escena[n]))
-        {
-            FieldInfo[] campos = vista.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
-            Campo[] propios = campos.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(vista)).ToArray();
-            campos.FirstOrDefault(f => f.Name == "Campos")?.SetValue(vista, propios);
-            foreach (Campo c in propios) c.maxCharacters = 50;
-        }
+        Encabezados(sucursales.SucursalesTransform, sucursales.PlazasTransform, sucursales.CajasTransform, ((ColaboradoresHandler)escena[nameof(ColaboradoresHandler)]).ColumnTransform);
+        foreach (string vista in new[] { "VistaSucursal", "VistaPlaza", "VistaCaja", "VistaColaborador" }) Formulario(escena[vista]);
         VistaColaborador colaborador = (VistaColaborador)escena[nameof(VistaColaborador)];
         UnityEngine.Object.Destroy(colaborador.BuscadorRut);
         colaborador.BuscadorRut = BuscadorRut(colaborador, "BuscadorRut", "ConsultarRutPersona").gameObject;
@@ -306,10 +299,7 @@ public static class Arranque
         // las sugerencias de comuna y ciudad sobre sus campos, el buscador de empresa del proveedor y la fila de títulos de las listas
         foreach (Component vista in new[] { "VistaClienteParticular", "VistaClienteEmpresa", "VistaProveedor", "VistaServicio", "VistaCategoriaServicios" }.Select(n => escena[n]))
         {
-            FieldInfo[] campos = vista.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            Campo[] propios = campos.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(vista)).ToArray();
-            foreach (Campo c in propios) c.maxCharacters = 60;
-            campos.FirstOrDefault(f => f.Name == "Campos")?.SetValue(vista, propios);
+            FieldInfo[] campos = Formulario(vista);
             campos.FirstOrDefault(f => f.Name == "Botones")?.SetValue(vista, campos.Where(f => new[] { "BotonAlta", "BotonGuardar", "BotonModificar" }.Contains(f.Name)).Select(f => (GameObject)f.GetValue(vista)).ToArray());
             foreach (FieldInfo f in campos.Where(f => f.FieldType == typeof(CustomDropdownWithScroll)))
             {
@@ -323,9 +313,8 @@ public static class Arranque
         VistaProveedor proveedor = (VistaProveedor)escena[nameof(VistaProveedor)];
         UnityEngine.Object.Destroy(proveedor.BuscarEmpresa);
         proveedor.BuscarEmpresa = BuscadorRut(proveedor, "BuscarEmpresa", "ConsultarDatosEmpresa").gameObject;
-        foreach (Transform lista in new[] { ((ClientesHandler)escena[nameof(ClientesHandler)]).ColumnTransform, ((ProveedoresHandler)escena[nameof(ProveedoresHandler)]).ColumnTransform,
-            proveedor.ProductosTransform, proveedor.ProductosProveedorTransform, ((ServiciosHandler)escena[nameof(ServiciosHandler)]).ColumnTransform, ((VistaServicio)escena[nameof(VistaServicio)]).descuentoContent })
-            new GameObject("Encabezado").transform.SetParent(lista);
+        Encabezados(((ClientesHandler)escena[nameof(ClientesHandler)]).ColumnTransform, ((ProveedoresHandler)escena[nameof(ProveedoresHandler)]).ColumnTransform,
+            proveedor.ProductosTransform, proveedor.ProductosProveedorTransform, ((ServiciosHandler)escena[nameof(ServiciosHandler)]).ColumnTransform, ((VistaServicio)escena[nameof(VistaServicio)]).descuentoContent);
         // Stock, negocios y facturas: paneles que van dentro de otra pantalla (la grilla de ubicaciones en la de stock; stock y facturas
         // del producto en la de negocio), los Campos de cada formulario (con el largo que la escena les daba), la fila de títulos de
         // las listas y las entradas de las filas de factura cableadas a sus métodos
@@ -334,19 +323,12 @@ public static class Arranque
             escena[panel[0]].transform.SetParent(escena[panel[1]].transform);
             escena[panel[0]].gameObject.SetActive(true);
         }
-        foreach (Component vista in new[] { "VistaStock", "VistaUbicacionStock", "VistaNegocio", "FacturaHandler" }.Select(n => escena[n]))
-        {
-            FieldInfo[] campos = vista.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
-            Campo[] propios = campos.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(vista)).ToArray();
-            campos.First(f => f.FieldType == typeof(Campo[])).SetValue(vista, propios);
-            foreach (Campo c in propios) c.maxCharacters = 50;
-        }
+        foreach (string vista in new[] { "VistaStock", "VistaUbicacionStock", "VistaNegocio", "FacturaHandler" }) Formulario(escena[vista]);
         FacturaHandler factura = (FacturaHandler)escena[nameof(FacturaHandler)];
         NegocioFacturaHandler negocioFactura = (NegocioFacturaHandler)escena[nameof(NegocioFacturaHandler)];
-        foreach (Transform lista in new[] { ((StockHandler)escena[nameof(StockHandler)]).ColumnTransform, ((UbicacionesHandler)escena[nameof(UbicacionesHandler)]).ColumnTransform,
+        Encabezados(((StockHandler)escena[nameof(StockHandler)]).ColumnTransform, ((UbicacionesHandler)escena[nameof(UbicacionesHandler)]).ColumnTransform,
             ((StockNegocioHandler)escena[nameof(StockNegocioHandler)]).StockContent, ((RotacionStockHandler)escena[nameof(RotacionStockHandler)]).StockContent, factura.ItemsTransform,
-            ((FacturasNegocioHandler)escena[nameof(FacturasNegocioHandler)]).facturasContent, ((DocumentoFacturaHandler)escena[nameof(DocumentoFacturaHandler)]).FacturasTransform, negocioFactura.ItemsTransform })
-            new GameObject("Encabezado").transform.SetParent(lista);
+            ((FacturasNegocioHandler)escena[nameof(FacturasNegocioHandler)]).facturasContent, ((DocumentoFacturaHandler)escena[nameof(DocumentoFacturaHandler)]).FacturasTransform, negocioFactura.ItemsTransform);
         foreach (string entrada in new[] { "Cantidad_Input:UpdateCantidad", "PrecioUnitario_Input:UpdatePrecioUnitario", "Descuento_Input:UpdateDescuento" })
             ((TMPro.TMP_InputField)typeof(FilaFactura).GetField(entrada.Split(':')[0]).GetValue(factura.filaItemFactura)).onEndEdit.AddPersistentListener(factura.filaItemFactura, entrada.Split(':')[1]);
         foreach (string entrada in new[] { "flete_Input:updateFlete", "credito_Input:updateCredito", "leyRep_Input:updateLeyRep", "margen_Input:updateMargen", "variacion_Input:updateVariacion",
@@ -357,19 +339,14 @@ public static class Arranque
         Func<string, TMPro.TMP_InputField> campo = n => (TMPro.TMP_InputField)typeof(VistaProducto).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(producto);
         producto.OEMs = Enumerable.Range(1, 4).Select(i => campo("OEM_" + i)).ToList();
         producto.NPartes = Enumerable.Range(1, 4).Select(i => campo("NParte_" + i)).ToList();
-        foreach (Transform lista in new[] { ((ProductosHandler)escena[nameof(ProductosHandler)]).ColumnTransform, producto.ProveedoresTransform, ((VistaDettalleProducto)escena[nameof(VistaDettalleProducto)]).StockContent })
-            new GameObject("Encabezado").transform.SetParent(lista); // la fila de títulos que estas listas conservan
+        Encabezados(((ProductosHandler)escena[nameof(ProductosHandler)]).ColumnTransform, producto.ProveedoresTransform, ((VistaDettalleProducto)escena[nameof(VistaDettalleProducto)]).StockContent);
         // Venta y descuentos: la fila de títulos de cada lista, los Campos de los formularios (con el largo que la escena les daba),
         // el buscador de RUT del cliente del documento, el panel de descuentos en la vista de negocio, el pedido de clave de
         // administrador, los campos cableados por la escena y las opciones de sus listas desplegables
         foreach (Component vista in Pantallas.SkipWhile(t => t != typeof(PosHandler)).Take(17).Select(t => escena[t.Name]))
         {
-            foreach (FieldInfo f in vista.GetType().GetFields().Where(f => f.FieldType == typeof(Transform)))
-                new GameObject("Encabezado").transform.SetParent((Transform)f.GetValue(vista));
-            FieldInfo[] campos = vista.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            Campo[] propios = campos.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(vista)).ToArray();
-            campos.FirstOrDefault(f => f.Name == "Campos")?.SetValue(vista, propios);
-            foreach (Campo c in propios) c.maxCharacters = 50;
+            Encabezados(vista.GetType().GetFields().Where(f => f.FieldType == typeof(Transform)).Select(f => (Transform)f.GetValue(vista)).ToArray());
+            Formulario(vista);
         }
         BuscadorRut(escena[nameof(VistaDocumento)], "BuscadorRutDocumento", "ConsultarRutPersona");
         escena[nameof(DescuentoNegocioHandler)].transform.SetParent(escena[nameof(VistaNegocio)].transform);
@@ -393,10 +370,7 @@ public static class Arranque
         foreach (Component panel in new Component[] { ot, ot.ClienteOTH, ot.Vehiculo, ot.POS, ot.ServicioOperador })
         {
             if (panel != ot) { panel.transform.SetParent(ot.transform); panel.gameObject.SetActive(true); }
-            FieldInfo[] campos = panel.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
-            Campo[] propios = campos.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(panel)).ToArray();
-            campos.FirstOrDefault(f => f.Name == "Campos")?.SetValue(panel, propios);
-            foreach (Campo c in propios) c.maxCharacters = 50;
+            Formulario(panel);
         }
         Func<string, List<TMPro.TMP_Dropdown.OptionData>> opciones = t => t.Split('|').Select(o => new TMPro.TMP_Dropdown.OptionData(o)).ToList();
         ot.EstadoOT.options = opciones("Sin Iniciar|Iniciado|Cerrado|Cancelado");
@@ -412,21 +386,16 @@ public static class Arranque
         filaOperador.EstadoServicio.onValueChanged.AddPersistentListener(filaOperador, "ActualizarEstadoServicio");
         ot.ModalAdmin.AddPersistentListener(escena[nameof(ModalAdmin)].gameObject, "SetActive", true);
         ot.ModalAdmin.AddPersistentListener(escena[nameof(ModalAdmin)], "ValidarOtros");
-        foreach (Transform lista in new[] { ot.POS.ItemsTransform, ot.POS.ItemsTransformServicios, ot.ServicioOperador.ItemsTransform, ((ListasOTHandler)escena[nameof(ListasOTHandler)]).ColumnTransform,
-            ((VistaListas)escena[nameof(VistaListas)]).CarrosTransform, ((ServiciosOperadorHandler)escena[nameof(ServiciosOperadorHandler)]).StockContent })
-            new GameObject("Encabezado").transform.SetParent(lista);
+        Encabezados(ot.POS.ItemsTransform, ot.POS.ItemsTransformServicios, ot.ServicioOperador.ItemsTransform, ((ListasOTHandler)escena[nameof(ListasOTHandler)]).ColumnTransform,
+            ((VistaListas)escena[nameof(VistaListas)]).CarrosTransform, ((ServiciosOperadorHandler)escena[nameof(ServiciosOperadorHandler)]).StockContent);
         // Reportes, retiros e impresión: el retiro pide la clave de un administrador en ModalAdmin; sus Campos (con el largo
         // que la escena les daba) y la fila de títulos de las listas de los informes
         VistaRetiro retiro = (VistaRetiro)escena[nameof(VistaRetiro)];
         retiro.ModalAdmin.AddPersistentListener(escena[nameof(ModalAdmin)].gameObject, "SetActive", true);
         retiro.ModalAdmin.AddPersistentListener(escena[nameof(ModalAdmin)], "ValidarRetiro");
-        FieldInfo[] camposRetiro = typeof(VistaRetiro).GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
-        Campo[] deRetiro = camposRetiro.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(retiro)).ToArray();
-        camposRetiro.First(f => f.Name == "Campos").SetValue(retiro, deRetiro);
-        foreach (Campo c in deRetiro) c.maxCharacters = 50;
+        Formulario(retiro);
         ReporteDeVentaHandler reporteVentas = (ReporteDeVentaHandler)escena[nameof(ReporteDeVentaHandler)];
-        foreach (Transform lista in new[] { ((ReporteDelDia)escena[nameof(ReporteDelDia)]).ventasTransform, ((ReporteDelMes)escena[nameof(ReporteDelMes)]).ventasTransform, reporteVentas.ItemsTransform, reporteVentas.CategoriasTransform })
-            new GameObject("Encabezado").transform.SetParent(lista);
+        Encabezados(((ReporteDelDia)escena[nameof(ReporteDelDia)]).ventasTransform, ((ReporteDelMes)escena[nameof(ReporteDelMes)]).ventasTransform, reporteVentas.ItemsTransform, reporteVentas.CategoriasTransform);
 
         HashSet<string> mostradas = new HashSet<string>(Escuchas.Where(e => e.Contains(".SetActive(true)")).Select(e => Partes(e)[1]));
         foreach (string escucha in Escuchas)
@@ -474,6 +443,22 @@ public static class Arranque
         escucha.Response.AddPersistentListener(escena[nameof(ApiController)], consulta);
         buscador.gameObject.SetActive(true);
         return buscador;
+    }
+
+    // La fila de títulos que conservan las listas (su limpieza empieza en el hijo 1)
+    static void Encabezados(params Transform[] listas)
+    {
+        foreach (Transform lista in listas) new GameObject("Encabezado").transform.SetParent(lista);
+    }
+
+    // Los Campos de un formulario, en su lista Campo[] y con el largo que la escena les daba
+    static FieldInfo[] Formulario(Component vista)
+    {
+        FieldInfo[] campos = vista.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+        Campo[] propios = campos.Where(f => f.FieldType == typeof(Campo)).Select(f => (Campo)f.GetValue(vista)).ToArray();
+        campos.FirstOrDefault(f => f.FieldType == typeof(Campo[]))?.SetValue(vista, propios);
+        foreach (Campo c in propios) c.maxCharacters = 60;
+        return campos;
     }
 
     static string[] Partes(string escucha)
