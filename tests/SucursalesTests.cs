@@ -161,6 +161,7 @@ public class SucursalesTests : Escena
         Host.Wait();
         Assert.Equal(sucursal, PlayerPrefs.GetInt("SucursalSeleccionada"));
         Assert.Equal(caja.Id, PlayerPrefs.GetInt("CajaSeleccionada"));
+        Assert.Equal(sucursal, DataManager.Instance.sucursalActual.id);
     }
 
     [Fact]
