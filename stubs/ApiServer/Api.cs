@@ -43,7 +43,6 @@ public static partial class Api
         Stock();
         Sales();
         Workshop();
-        Get("/_db", () => Ok(Db.Dump(), "Contenido en memoria."));
     }
 
     // ---- shared look-ups ----

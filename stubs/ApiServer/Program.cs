@@ -1,13 +1,13 @@
 // Stands in for the real backend server the client calls (LOCAL_API https://localhost:32771): an ASP.NET Core
 // host with a self-signed certificate made at start, answering every ApiController path from memory (see Api*.cs).
-// Port: environment variable API_PORT (default 32771). Start: dotnet run --project stubs/ApiServer
+// Start: dotnet run --project stubs/ApiServer
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 using ApiServer;
 
-int port = int.TryParse(Environment.GetEnvironmentVariable("API_PORT"), out var p) ? p : 32771;
+int port = 32771;
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 builder.WebHost.ConfigureKestrel(k => k.ListenLocalhost(port, l => l.UseHttps(MakeCertificate())));

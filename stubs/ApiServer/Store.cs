@@ -48,7 +48,6 @@ public class Store
             if (rows is JsonArray a) foreach (var r in a) Add(t, r!.DeepClone().AsObject());
     }
 
-    public JsonObject Dump() => new(tables.Select(kv => KeyValuePair.Create(kv.Key, (JsonNode?)new JsonArray(kv.Value.Select(r => (JsonNode)r.DeepClone()).ToArray()))));
 }
 
 /// <summary>JSON helpers: reading body values loosely, camel-casing request bodies, copying rows.</summary>
