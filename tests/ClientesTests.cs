@@ -96,7 +96,7 @@ public class ClientesTests : Escena
         Assert.Contains("(inactive)", Usuario("show VistaClienteEmpresa"));
 
         string desconocida = Usuario("set VistaProveedor.BuscarEmpresa " + RutNuevo(), "call VistaProveedor/BuscarEmpresa.ConsultarRutIngresado", "wait", "show VistaProveedor/BuscarEmpresa");
-        Assert.Contains("Empresa no encontrado(a).", desconocida);
+        Assert.Contains("Empresa no registrada.", desconocida);
     }
 
     [Fact]

@@ -61,7 +61,7 @@ public static partial class Api
 
         Post("/api/Persona/ConsultaPersona", b => FindParty(false, b.S("rut")) is { } p ? Ok(PartyOut(p)) : NotFound("Persona"));
         Post("/api/Cliente/ObtenerDatosPersona", b => FindParty(false, b.S("rut")) is { } p ? Ok(Flat(p, false)) : NotFound("Persona"));
-        Post("/api/Cliente/ObtenerDatosEmpresa", b => FindParty(true, b.S("rut")) is { } p ? Ok(Flat(p, true)) : NotFound("Empresa"));
+        Post("/api/Cliente/ObtenerDatosEmpresa", b => FindParty(true, b.S("rut")) is { } p ? Ok(Flat(p, true)) : Fail("Empresa no registrada."));
         Get("/api/Cliente/TraerClientes", () => List(Db["clientes"], ClienteOut));
         Post("/api/Cliente/ConsultaCliente", b =>
             Db["clientes"].FirstOrDefault(c => c.S("id_rut") == Rut(b.S("rut"))) is { } c ? Ok(ClienteOut(c), "Cliente encontrado.") : NotFound("Cliente"));
