@@ -16,7 +16,7 @@ public static class Arranque
         // Clientes, proveedores y servicios
         typeof(ClientesHandler), typeof(VistaClienteParticular), typeof(VistaClienteEmpresa),
         typeof(ProveedoresHandler), typeof(VistaProveedor), typeof(ServiciosHandler), typeof(VistaServicio), typeof(VistaCategoriaServicios),
-        // Clasificaciones, productos y planillas Excel
+        // Clasificaciones, productos y planillas Excel: los Campos de cada formulario (con el largo que la escena les daba)
         typeof(ClasificacionesHandler), typeof(VistaCategoriaySubcategorias), typeof(VistaMarcas), typeof(VistaMedidas),
         typeof(ProductosHandler), typeof(VistaProducto), typeof(VistaDettalleProducto), typeof(ExcelFileLoader),
         // Stock, negocios y facturas
@@ -31,6 +31,8 @@ public static class Arranque
         typeof(ListasOTHandler), typeof(VistaListas), typeof(ServiciosOperadorHandler), typeof(VistaOperadorServicio), typeof(VistaSupervisor),
         // Reportes, retiros e impresión
         typeof(ReporteDelDia), typeof(ReporteDelMes), typeof(ReporteDeVentaHandler), typeof(VistaRetiro),
+        // Configuración
+        typeof(Configuracion),
     };
 
     // Escuchas que tenía la escena: "Evento -> Clase.Metodo" o "Evento -> Clase.SetActive(true|false)"
@@ -41,6 +43,7 @@ public static class Arranque
         "OnCargaScreen -> TextUpdater.SetActive(true)",
         "OffCargaScreen -> TextUpdater.SetActive(false)",
         "CargaText -> TextUpdater.ChangeText",
+        "LoginSuccessful -> SucursalesHandler.SolicitarCajas", // se oye después de Landing (el evento llama a sus escuchas del último al primero)
         "LoginSuccessful -> LoginHandler.SetActive(false)",
         "LoginSuccessful -> HomeHandler.SetActive(true)",
         "LoginSuccessful -> HomeHandler.Landing",
@@ -71,6 +74,8 @@ public static class Arranque
         "PersonaConsultadaRecibida -> VistaColaborador.PersonaEcontrada",
         "RespuestaConsultaPersona -> BuscadorRut.RespuestaConsulta",
         "CambioDeSucursalExitoso -> HomeHandler.MostrarCredenciales",
+        "CambioDeSucursalExitoso -> SucursalesHandler.SolicitarCajas",
+        "ListaCajasRecibida -> DataManager.CargarSucursalYCajaSeleccionadas",
         "ListaCajasRecibida -> CambioDeCaja.PopulateDropdownCajas",
         "AdministradorAutorizado -> ModalAdmin.SetActive(false)",
         "AdministradorAutorizaRetiro -> ModalAdmin.SetActive(false)",
@@ -99,7 +104,7 @@ public static class Arranque
         "modificarServicio -> VistaServicio.FormularioModificarServicio",
         "modificarServicio -> VistaServicio.SetActive(true)",
         "DescuentosServiciosParticularRecibidos -> VistaServicio.ListarDescuentos",
-        // Clasificaciones, productos y planillas Excel
+        // Clasificaciones, productos y planillas Excel: los Campos de cada formulario (con el largo que la escena les daba)
         "ListaMarcasRecibida -> ClasificacionesHandler.ListarMarcas",
         "ListaCategoriasRecibida -> ClasificacionesHandler.ListarCategorias",
         "MarcaModificacionOAltaExitoso -> ClasificacionesHandler.RecargarMarcas",
@@ -177,6 +182,7 @@ public static class Arranque
         "ListaCajasRecibida -> VoucherHandler.UpdateCajaActual",
         "DocumentosRecibidos -> VoucherHandler.ActualizarListaVoucher",
         "SeleccionarVoucher -> VoucherHandler.CargarVoucher",
+        "PagoExitoso -> VoucherHandler.VaciarVoucher",
         "DocumentosRecibidos -> POSVoucherHandler.ActualizarListaVoucher",
         "SeleccionarVoucher -> POSVoucherHandler.CargarVoucher",
         "DocumentoRecibido -> DocumentoViewer.PopulateDocumentoRecibido",
@@ -194,6 +200,11 @@ public static class Arranque
         "DescuentoProductoCreacionOModificacionExitoso -> VistaNegocio.SolicitarDescuentos",
         "DescuentoCreacionOModificacionExitoso -> VistaNegocio.SolicitarDescuentos",
         "DescuentoServicioCreacionOModificacionExitoso -> VistaServicio.SolicitarDescuentos",
+        "DescuentoCreacionOModificacionExitoso -> VistaServicio.SolicitarDescuentos",
+        "DescuentoBajaExitosa -> VistaServicio.SolicitarDescuentos",
+        "ModificarDescuentoServicio -> VistaDescuento.FormularioModificarDescuentoServicio",
+        "ModificarDescuentoServicio -> VistaDescuento.SetActive(true)",
+        "QuitarDescuentoServicio -> VistaServicio.DarBajaDescuento",
         // Órdenes de trabajo
         "OrdenRecibida -> OTHandler.PopulateOT",
         "OrdenModificacionOAltaExitoso -> OTHandler.PopulateOT",
@@ -211,6 +222,7 @@ public static class Arranque
         "RespuestaDatosEmpresa -> ClienteOTHandler.PopulateClienteEmpresaData",
         "VehiculoRecibido -> VehiculoHandler.PopulateVehiculo",
         "RespuestaConsultaPatente -> VehiculoHandler.RespuestaConsulta",
+        "RespuestaConsultaCliente -> ClienteOTHandler.RespuestaConsulta",
         "ListaRecibida -> CarroOTHandler.PopulateLista",
         "AgregarProductoACarro -> CarroOTHandler.AgregarItemProducto",
         "agregarServico -> CarroOTHandler.AgregarItemServicio",
@@ -313,8 +325,13 @@ public static class Arranque
         VistaProveedor proveedor = (VistaProveedor)escena[nameof(VistaProveedor)];
         UnityEngine.Object.Destroy(proveedor.BuscarEmpresa);
         proveedor.BuscarEmpresa = BuscadorRut(proveedor, "BuscarEmpresa", "ConsultarDatosEmpresa").gameObject;
+        // Las filas de descuento del servicio levantan sus propios eventos (los de las filas del producto abren su formulario y su baja)
+        VistaServicio servicio = (VistaServicio)escena[nameof(VistaServicio)];
+        servicio.filaDescuentoProducto = Host.Prefab<FilaDescuentoProducto>();
+        foreach (string evento in new[] { "QuitarDescuento", "ModificarDescuento" })
+            typeof(FilaDescuentoProducto).GetField(evento, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(servicio.filaDescuentoProducto, Host.Asset<GameEventIntSO>(evento + "Servicio"));
         Encabezados(((ClientesHandler)escena[nameof(ClientesHandler)]).ColumnTransform, ((ProveedoresHandler)escena[nameof(ProveedoresHandler)]).ColumnTransform,
-            proveedor.ProductosTransform, proveedor.ProductosProveedorTransform, ((ServiciosHandler)escena[nameof(ServiciosHandler)]).ColumnTransform, ((VistaServicio)escena[nameof(VistaServicio)]).descuentoContent);
+            proveedor.ProductosTransform, proveedor.ProductosProveedorTransform, ((ServiciosHandler)escena[nameof(ServiciosHandler)]).ColumnTransform, servicio.descuentoContent);
         // Stock, negocios y facturas: paneles que van dentro de otra pantalla (la grilla de ubicaciones en la de stock; stock y facturas
         // del producto en la de negocio), los Campos de cada formulario (con el largo que la escena les daba), la fila de títulos de
         // las listas y las entradas de las filas de factura cableadas a sus métodos
@@ -334,7 +351,8 @@ public static class Arranque
         foreach (string entrada in new[] { "flete_Input:updateFlete", "credito_Input:updateCredito", "leyRep_Input:updateLeyRep", "margen_Input:updateMargen", "variacion_Input:updateVariacion",
             "flete_valor_Input:updateFleteValor", "leyRep_valor_Input:updateLeyRepValor", "precioFinal_Input:updatePrecioFinal" })
             ((TMPro.TMP_InputField)typeof(FilaNegocioFactura).GetField(entrada.Split(':')[0]).GetValue(negocioFactura.filaNegocio)).onEndEdit.AddPersistentListener(negocioFactura.filaNegocio, entrada.Split(':')[1]);
-        // Clasificaciones, productos y planillas Excel
+        // Clasificaciones, productos y planillas Excel: los Campos de cada formulario (con el largo que la escena les daba)
+        foreach (string vista in new[] { "VistaMarcas", "VistaCategoriaySubcategorias", "VistaMedidas", "VistaProducto" }) Formulario(escena[vista]);
         VistaProducto producto = (VistaProducto)escena[nameof(VistaProducto)];
         Func<string, TMPro.TMP_InputField> campo = n => (TMPro.TMP_InputField)typeof(VistaProducto).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(producto);
         producto.OEMs = Enumerable.Range(1, 4).Select(i => campo("OEM_" + i)).ToList();
@@ -357,7 +375,12 @@ public static class Arranque
         VistaCargoExtra cargoExtra = (VistaCargoExtra)escena[nameof(VistaCargoExtra)];
         cargoExtra.descripccionInput.Contenido.onValueChanged.AddPersistentListener(cargoExtra, "UpdateDescripcion");
         FilaImporte importe = ((PagoHandler)escena[nameof(PagoHandler)]).filaImporte;
-        importe.TipoPago.AddOptions(new List<string> { "Efectivo", "Tarjeta de Crédito", "Tarjeta de Débito", "Transferencia Bancaria", "Cheque", "Cuenta Corriente" });
+        List<string> tiposPago = new List<string> { "Efectivo", "Tarjeta de Crédito", "Tarjeta de Débito", "Transferencia Bancaria", "Cheque", "Cuenta Corriente" };
+        importe.TipoPago.AddOptions(tiposPago);
+        factura.TipoPago.AddOptions(tiposPago);
+        factura.TipoAfecto.AddOptions(new List<string> { "Afecto", "Exento", "Mixto", "No Gravado" });
+        foreach (TMPro.TMP_Dropdown tipoCliente in new[] { ((VistaDocumento)escena[nameof(VistaDocumento)]).TipoCliente, ((VoucherHandler)escena[nameof(VoucherHandler)]).TipoCliente, factura.TipoCliente })
+            tipoCliente.AddOptions(new List<string> { "Empresa", "Persona" });
         importe.TipoPago.onValueChanged.AddPersistentListener(importe, "OnDropdownTipoPagoChange");
         importe.ComprobanteInput.onValueChanged.AddPersistentListener(importe, "UpdateComprobante");
         importe.AbonoInput.onValueChanged.AddPersistentListener(importe, "UpdateAbono");
@@ -396,20 +419,26 @@ public static class Arranque
         Formulario(retiro);
         ReporteDeVentaHandler reporteVentas = (ReporteDeVentaHandler)escena[nameof(ReporteDeVentaHandler)];
         Encabezados(((ReporteDelDia)escena[nameof(ReporteDelDia)]).ventasTransform, ((ReporteDelMes)escena[nameof(ReporteDelMes)]).ventasTransform, reporteVentas.ItemsTransform, reporteVentas.CategoriasTransform);
+        // Configuración: las resoluciones de la ventana, en el orden en que las lee GetResolucionSeleccionada
+        ((Configuracion)escena[nameof(Configuracion)]).resolucionDropdown.AddOptions(new List<string> { "1280x720", "1366x768", "1920x1080", "3840x2160" });
 
-        HashSet<string> mostradas = new HashSet<string>(Escuchas.Where(e => e.Contains(".SetActive(true)")).Select(e => Partes(e)[1]));
+        // Solo la escucha que abre una pantalla (con las del mismo evento) queda fuera de ella; las demás viven dentro, como en la escena
+        // (y las que piden las cajas de la sucursal elegida al entrar o al cambiarla, con la pantalla de sucursales cerrada)
+        HashSet<string> aperturas = new HashSet<string>(Escuchas.Where(e => e.Contains(".SetActive(true)")).Select(e => Partes(e)[0] + " " + Partes(e)[1]))
+            { "LoginSuccessful SucursalesHandler", "CambioDeSucursalExitoso SucursalesHandler" };
         foreach (string escucha in Escuchas)
         {
             string[] p = Partes(escucha);
             Component destino = escena[p[1]];
             GameObject go = new GameObject(escucha);
             go.SetActive(false);
-            if (!mostradas.Contains(p[1])) go.transform.SetParent(destino.transform);
-            FieldInfo evento = escena.Values.Select(c => c.GetType()).Concat(typeof(Arranque).Assembly.GetTypes()) // las filas también levantan eventos
-                .Select(t => t.GetField(p[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)).First(f => f != null && typeof(ScriptableObject).IsAssignableFrom(f.FieldType));
-            Type tipoEscucha = typeof(GameEventListener).Assembly.GetTypes().First(t => t.GetField("Event")?.FieldType == evento.FieldType);
+            if (!aperturas.Contains(p[0] + " " + p[1])) go.transform.SetParent(destino.transform);
+            Type evento = escena.Values.Select(c => c.GetType()).Concat(typeof(Arranque).Assembly.GetTypes()) // las filas también levantan eventos
+                .Select(t => t.GetField(p[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)).FirstOrDefault(f => f != null && typeof(ScriptableObject).IsAssignableFrom(f.FieldType))
+                ?.FieldType ?? typeof(GameEventIntSO); // los eventos propios de las filas de descuento del servicio
+            Type tipoEscucha = typeof(GameEventListener).Assembly.GetTypes().First(t => t.GetField("Event")?.FieldType == evento);
             Component escuchador = go.AddComponent(tipoEscucha);
-            tipoEscucha.GetField("Event").SetValue(escuchador, Host.Asset(evento.FieldType, p[0]));
+            tipoEscucha.GetField("Event").SetValue(escuchador, Host.Asset(evento, p[0]));
             UnityEngine.Events.UnityEventBase respuesta = (UnityEngine.Events.UnityEventBase)Activator.CreateInstance(tipoEscucha.GetField("Response").FieldType);
             if (p[2].StartsWith("SetActive("))
                 respuesta.AddPersistentListener(destino.gameObject, "SetActive", p[2] == "SetActive(true)");

@@ -121,12 +121,17 @@ namespace UnityEngine
             return w;
         }
 
-        static Component Template(Type t)
+        static Component Template(Type t) => templates.TryGetValue(t, out Component c) && c ? c : Prefab(t, true);
+
+        // A prefab of its own for a row type (a scene may hold two, each with its own references).
+        public static T Prefab<T>() where T : Component => (T)Prefab(typeof(T), false);
+
+        static Component Prefab(Type t, bool template)
         {
-            if (templates.TryGetValue(t, out Component c) && c) return c;
             var g = new GameObject(t.Name, false) { asset = true };
             Engine.assets.Add(g);
-            c = templates[t] = g.Add(t);
+            Component c = g.Add(t);
+            if (template) templates[t] = c;
             Fill(c, new HashSet<Type> { t });
             return c;
         }

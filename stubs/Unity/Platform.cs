@@ -93,7 +93,11 @@ namespace UnityEngine
     {
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; }
-        public static void SetResolution(int width, int height, bool fullscreen) => fullScreen = fullscreen;
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {   // the window is the host's: the console says what it became
+            fullScreen = fullscreen;
+            Host.Output.WriteLine($"Ventana {width}x{height}");
+        }
     }
 
     public static class Mathf

@@ -140,7 +140,7 @@ public class DataManager : MonoBehaviour
         // Carga sucursal y caja guardados localmente
         CargarSucursalYCajaSeleccionadas();
     }
-    private void CargarSucursalYCajaSeleccionadas()
+    public void CargarSucursalYCajaSeleccionadas()
     {
         if (PlayerPrefs.HasKey("SucursalSeleccionada"))
         {

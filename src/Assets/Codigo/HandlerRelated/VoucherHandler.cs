@@ -85,7 +85,7 @@ public class VoucherHandler : MonoBehaviour
 
     public void UpdateCajaActual()
     {
-        if (DataManager.Instance.CajaActual == null) 
+        if (DataManager.Instance.CajaActual == null || DataManager.Instance.CajaActual.Id == 0) 
         {
             if (DataManager.Instance.cajasConsultadas.Count > 0)
             {

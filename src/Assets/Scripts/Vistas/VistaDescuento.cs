@@ -137,6 +137,7 @@ public class VistaDescuento : MonoBehaviour
         TituloText.text = "Crear Descuento";
         DescuentoServicio = new CrearDescuentoYRelacionarServicioViewModel();
         servicioSelecionado = DataManager.Instance.ServicioConsultado;
+        PorcentajeIngresado = 0;
         AltaOBaja.gameObject.SetActive(false);
         LimpiarProducto();
         LimpiarFormulario();

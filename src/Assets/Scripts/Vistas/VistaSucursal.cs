@@ -171,6 +171,7 @@ public class VistaSucursal : MonoBehaviour
     public bool ValidarFormularioSucursal()
     {
         bool tempBool = true;
+        sucursalIngresada = new SucursalView();
         warning = "Revisar los siguientes valores : ";
         // Recuperar los valores del UI y asignarlos al objeto sucursalIngresada
         if (!string.IsNullOrEmpty(Codigo_field.GetInput()))

@@ -31,7 +31,7 @@ public class VistaRetiro : MonoBehaviour
 
     private void PopulateDatosCaja()
     {
-        if (DataManager.Instance.CajaActual != null && DataManager.Instance.Credenciales != null)
+        if (DataManager.Instance.CajaActual != null && DataManager.Instance.CajaActual.Id != 0 && DataManager.Instance.Credenciales != null)
         {
             NombreCajero.text = DataManager.Instance.Credenciales.nombre;
             IdCaja.text = DataManager.Instance.CajaActual.Id.ToString();

@@ -93,6 +93,7 @@ public class VistaClienteEmpresa : MonoBehaviour
     public bool ValidarFormularioClienteEmpresa(){
         
         bool formularioValido = true;
+        clienteIngresado = new ClienteEmpresa();
         
         warning = "Revisar los siguientes valores : ";
 

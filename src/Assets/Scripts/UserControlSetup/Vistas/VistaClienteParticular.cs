@@ -85,6 +85,7 @@ public class VistaClienteParticular : MonoBehaviour
     public bool ValidarFormularioClienteParticular(){
         
         bool formularioValido = true;
+        clienteIngresado = new ClienteParticular();
         
         warning = "Revisar los siguientes valores : ";
 
