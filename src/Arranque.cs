@@ -204,7 +204,7 @@ public static class Arranque
         "DescuentoBajaExitosa -> VistaServicio.SolicitarDescuentos",
         "ModificarDescuentoServicio -> VistaDescuento.FormularioModificarDescuentoServicio",
         "ModificarDescuentoServicio -> VistaDescuento.SetActive(true)",
-        "QuitarDescuentoServicio -> VistaServicio.DarBajaDescuento",
+        "BajaDescuentoServicio -> VistaServicio.DarBajaDescuento",
         // Órdenes de trabajo
         "OrdenRecibida -> OTHandler.PopulateOT",
         "OrdenModificacionOAltaExitoso -> OTHandler.PopulateOT",
@@ -328,8 +328,8 @@ public static class Arranque
         // Las filas de descuento del servicio levantan sus propios eventos (los de las filas del producto abren su formulario y su baja)
         VistaServicio servicio = (VistaServicio)escena[nameof(VistaServicio)];
         servicio.filaDescuentoProducto = Host.Prefab<FilaDescuentoProducto>();
-        foreach (string evento in new[] { "QuitarDescuento", "ModificarDescuento" })
-            typeof(FilaDescuentoProducto).GetField(evento, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(servicio.filaDescuentoProducto, Host.Asset<GameEventIntSO>(evento + "Servicio"));
+        foreach (string[] evento in new[] { new[] { "QuitarDescuento", "BajaDescuentoServicio" }, new[] { "ModificarDescuento", "ModificarDescuentoServicio" } })
+            typeof(FilaDescuentoProducto).GetField(evento[0], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(servicio.filaDescuentoProducto, Host.Asset<GameEventIntSO>(evento[1]));
         Encabezados(((ClientesHandler)escena[nameof(ClientesHandler)]).ColumnTransform, ((ProveedoresHandler)escena[nameof(ProveedoresHandler)]).ColumnTransform,
             proveedor.ProductosTransform, proveedor.ProductosProveedorTransform, ((ServiciosHandler)escena[nameof(ServiciosHandler)]).ColumnTransform, servicio.descuentoContent);
         // Stock, negocios y facturas: paneles que van dentro de otra pantalla (la grilla de ubicaciones en la de stock; stock y facturas

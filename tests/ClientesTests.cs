@@ -45,6 +45,19 @@ public class ClientesTests : Escena
     }
 
     [Fact]
+    public void UnClienteSinTelefonoSecundarioNoSeGuardaConElDelAnterior()
+    {
+        Entrar();
+        string[] rut = { RutNuevo(), RutNuevo() };
+        Usuario("open ClientesHandler", "wait", "open VistaClienteParticular");
+        foreach (string r in rut)
+            Usuario("call VistaClienteParticular.FormularioAltaPersonaCliente", "set VistaClienteParticular.Rut_field " + r, "set VistaClienteParticular.NombreCompleto_field Rosa " + r,
+                "set VistaClienteParticular.Email_field rosa@correo.cl", "set VistaClienteParticular.telefono_principal_field +56911112222",
+                r == rut[0] ? "set VistaClienteParticular.telefono_secundario_field +56987654321" : "wait", "call VistaClienteParticular.AltaCliente", "wait");
+        Assert.DoesNotContain("[+56987654321]", Usuario("close VistaClienteParticular", "call " + FilaCliente(rut[1]) + ".ModificarCliente", "wait", "show VistaClienteParticular"));
+    }
+
+    [Fact]
     public void UnaEmpresaSeRegistraSeEditaDesdeSuFilaYElAltaSiguienteAceptaOtroRut()
     {
         Entrar();

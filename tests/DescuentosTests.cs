@@ -68,6 +68,11 @@ public class DescuentosTests : Venta
             $"set VistaDescuento.DescripccionDescuento_field k{U}", "set VistaDescuento.Procentaje_field 30", "call VistaDescuento.CalcularDescuentoServicio",
             "call VistaDescuento.AltaDescuentoServicio", "wait");
         Assert.Contains("ValorConDescuento: \"14000\"", Usuario("show VistaServicio/descuentoContent"));
+        Assert.Contains("Debe calcular un porcetaje de descuento mayor a 0.", Usuario("call VistaDescuento.FormularioAltaDescuentoServicio",
+            $"set VistaDescuento.DescripccionDescuento_field m{U}", "call VistaDescuento.AltaDescuentoServicio", "wait", "show ModalHandler"));
+        Assert.Contains("ValorConDescuento: \"12000\"", Usuario("call VistaServicio/descuentoContent/FilaDescuentoProducto(Clone).Modificar", "set VistaDescuento.Procentaje_field 40",
+            "call VistaDescuento.CalcularDescuentoServicio", "call VistaDescuento.ModificarDescuentoServicio", "wait", "show VistaServicio/descuentoContent"));
+        Assert.DoesNotContain("FilaDescuentoProducto", Usuario("call VistaServicio/descuentoContent/FilaDescuentoProducto(Clone).Quitar", "wait", "show VistaServicio/descuentoContent"));
 
         string venta = Usuario(L("close VistaNegocio", "close VistaServicio", AbrirPOS(), Agregar("A"), "call PosHandler/ItemsTransform/FilaItem(Clone).BuscarDescuentos", "wait", "show VistaListaDescuentos"));
         Assert.Contains($"Descuento: \"I{U}\"", venta);

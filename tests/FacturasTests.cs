@@ -86,6 +86,19 @@ public class FacturasTests : EscenaStock
     }
 
     [Fact]
+    public void ElTipoDePagoYElAfectoElegidosQuedanEnLaFactura()
+    {
+        Entrar();
+        Producto("FT" + U);
+        Ubicacion("UT" + U);
+        Usuario("open DocumentoFacturaHandler", "open FacturaHandler", "wait", "set FacturaHandler.TipoPago Cheque", "set FacturaHandler.TipoAfecto Exento");
+        Factura("76.123.456-0", new[] { "FT" + U, "1", "1000", "UT" + U });
+        Facturas("SoliciartFacturasGuardadas");
+        Documento factura = DataManager.Instance.factrurasIngresadas.Single(d => d.NumeroDocumento == N);
+        Assert.Equal("5 2", factura.IdTipoPago + " " + factura.IdTipoAfecto);
+    }
+
+    [Fact]
     public void UnaFacturaSinRutDelProveedorOSinItemsNoSeGuarda()
     {
         Entrar();

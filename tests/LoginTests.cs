@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class LoginTests : Escena
@@ -12,6 +13,17 @@ public class LoginTests : Escena
         Assert.Contains("Sucursal : Casa Matriz", inicio);
         Assert.Contains("Plaza : Santiago", inicio);
         Assert.Contains("(inactive)", Usuario("show LoginHandler"));
+    }
+
+    [Fact]
+    public void LaResolucionElegidaCambiaLaVentanaYQuedaParaElProximoArranque()
+    {
+        Entrar();
+        Assert.Contains("Ventana 1366x768", Usuario("open Configuracion", "set Configuracion.resolucionDropdown 1366x768"));
+        Assert.Equal(1, PlayerPrefs.GetInt("ResolucionIndex"));
+        Host.Reset();
+        Arranque.CrearEscena();
+        Assert.Contains("<1366x768>", Usuario("wait", "open Configuracion", "show Configuracion"));
     }
 
     [Fact]

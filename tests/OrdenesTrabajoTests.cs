@@ -186,6 +186,14 @@ public class OrdenesTrabajoTests : Escena
     }
 
     [Fact]
+    public void UnaEmpresaDesconocidaSeAvisaEnElClienteDeLaOT()
+    {
+        Entrar();
+        Assert.Contains("Empresa no registrada.", Usuario("open OTHandler", "wait", "set ClienteOTHandler.TipoCliente Empresa",
+            $"set ClienteOTHandler.consultarCliente.Contenido {NuevoRut(60000000)}", "call ClienteOTHandler.consultarCliente.ConsultarRutIngresado", "wait", "show ClienteOTHandler"));
+    }
+
+    [Fact]
     public void SinClienteOSinPatenteLaOTNoSeGuarda()
     {
         Preparar();

@@ -6,7 +6,7 @@ using Xunit;
 
 public class ProductosTests : Escena
 {
-    // Los campos del formulario aceptan 10 caracteres: nombres cortos y únicos por prueba
+    // Nombres cortos y únicos por prueba
     readonly string U = Guid.NewGuid().ToString("N").Substring(0, 4).ToUpper();
     static ApiController Api => ApiController.Instance;
 
@@ -90,13 +90,18 @@ public class ProductosTests : Escena
     public void LosOrigenesDelServidorLlenanElDesplegableDelProducto()
     {
         Entrar();
-        Usuario("open VistaProducto", "call VistaProducto.FormularioAltaProducto");
-        Api.AltaOModificarOrigen(new AltaOModificacionOrigenViewModel { Nombre = "OR" + U + "1" });
-        Api.AltaOModificarOrigen(new AltaOModificacionOrigenViewModel { Nombre = "OR" + U + "2" });
-        Host.Wait();
-        string origenes = Usuario("call ApiController.ListarOrigenes", "wait", $"set VistaProducto.OrigenDropdown or{U}", "show VistaProducto/OrigenDropdown");
-        Assert.Contains($"Text: \"OR{U}1\"", origenes);
-        Assert.Contains($"Text: \"OR{U}2\"", origenes);
+        string origenes = Usuario("open VistaProducto", "call VistaProducto.FormularioAltaProducto", "set VistaProducto.OrigenDropdown a", "show VistaProducto/OrigenDropdown");
+        Assert.Contains("Text: \"Alemania\"", origenes);
+        Assert.Contains("Text: \"Japón\"", origenes);
+    }
+
+    [Fact]
+    public void LosFormulariosDeClasificacionGuardanNombresLargosYSeAbrenLimpios()
+    {
+        Entrar();
+        Usuario("open ClasificacionesHandler", "open VistaMarcas", $"set VistaMarcas.NombreMarcaIngresado Marca larga {U}", "call VistaMarcas.AgregarMarca", "wait");
+        Assert.Contains(DataManager.Instance.marcas, m => m.Nombre == "MARCA LARGA " + U);
+        Assert.Matches("NombreMarcaIngresado\\s+Contenido: \\[\\]", Usuario("close VistaMarcas", "open VistaMarcas", "show VistaMarcas"));
     }
 
     [Fact]

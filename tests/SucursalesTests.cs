@@ -150,7 +150,7 @@ public class SucursalesTests : Escena
         Assert.Contains("Sucursal : SC" + U, inicio);
         Assert.Contains("Plaza : Santiago", inicio);
 
-        Usuario("open SucursalesHandler", "wait", "open CambioDeCaja");
+        Usuario("open CambioDeCaja"); // ofrece las cajas de la sucursal nueva
         Elegir("CambioDeCaja/CajasDropdown", "CJ" + U);
         Usuario("call CambioDeCaja.CambiarCaja", "wait");
         Caja caja = DataManager.Instance.CajaActual;
@@ -162,6 +162,32 @@ public class SucursalesTests : Escena
         Assert.Equal(sucursal, PlayerPrefs.GetInt("SucursalSeleccionada"));
         Assert.Equal(caja.Id, PlayerPrefs.GetInt("CajaSeleccionada"));
         Assert.Equal(sucursal, DataManager.Instance.sucursalActual.id);
+    }
+
+    [Fact]
+    public void SinCajaElegidaLaVentaUsaLaPrimeraYLaElegidaSigueEnElProximoArranque()
+    {
+        Entrar();
+        Api.ActualizarCaja(new CajaViewModel { IdSucursal = 1, NombreCaja = "CK" + U });
+        Assert.Contains("CAJA : Caja 1", Usuario("wait", "open VoucherHandler", "wait", "show VoucherHandler/CajaActual_Text"));
+        Usuario("close VoucherHandler", "open CambioDeCaja");
+        Elegir("CambioDeCaja/CajasDropdown", "CK" + U);
+        Usuario("call CambioDeCaja.CambiarCaja", "wait");
+
+        Host.Reset();
+        Arranque.CrearEscena();
+        Host.Wait();
+        Entrar();
+        Assert.Contains("CAJA : CK" + U, Usuario("open VoucherHandler", "wait", "show VoucherHandler/CajaActual_Text"));
+    }
+
+    [Fact]
+    public void UnFormularioCerradoNoOyeLasRespuestasDeOtraPantalla()
+    {
+        Entrar();
+        string modal = Usuario("open SucursalesHandler", "wait", "open VistaSucursal", "close VistaSucursal", "open VistaPlaza", "call VistaPlaza.FormularioAltaPlaza",
+            "set VistaPlaza.NombrePlazaIngresado PC" + U, "call VistaPlaza.AgregarPlaza", "wait", "show ModalHandler");
+        Assert.Contains("Plaza creado(a) con éxito.", modal);
     }
 
     [Fact]

@@ -227,6 +227,7 @@ public class VentaTests : Venta
         Assert.Contains("saldoPendienteText: [0]", Usuario("set PagoHandler/importesContent/FilaImporte(Clone)#2.AbonoInput 2380", "show PagoHandler"));
         Assert.Contains(": Debe ingresar comprobate para el importe.", Usuario("call PagoHandler.RegistrarPago", "wait", "show ModalHandler"));
         Usuario("set PagoHandler/importesContent/FilaImporte(Clone)#2.ComprobanteInput TD-9", "call PagoHandler.RegistrarPago", "wait");
+        Assert.DoesNotContain("FilaItem", Usuario("show PosHandler/ItemsTransform")); // el voucher cobrado sale del carro de la venta
         Documento d = DataManager.Instance.documentoConsultado;
         Assert.Equal(1, d.IdTipoPago);
         Api.ObtenerPagosPorCajaYDia(DataManager.Instance.CajaActual.Id, DateTime.Today);
