@@ -185,7 +185,8 @@ public class SucursalesTests : Escena
     public void UnFormularioCerradoNoOyeLasRespuestasDeOtraPantalla()
     {
         Entrar();
-        string modal = Usuario("open SucursalesHandler", "wait", "open VistaSucursal", "close VistaSucursal", "open VistaPlaza", "call VistaPlaza.FormularioAltaPlaza",
+        string modal = Usuario("open SucursalesHandler", "wait", "open VistaSucursal", "call VistaSucursal.FormularioAltaSucursal",
+            "set VistaSucursal/PlazasDropdownWithSearch San", "close VistaSucursal", "open VistaPlaza", "call VistaPlaza.FormularioAltaPlaza",
             "set VistaPlaza.NombrePlazaIngresado PC" + U, "call VistaPlaza.AgregarPlaza", "wait", "show ModalHandler");
         Assert.Contains("Plaza creado(a) con éxito.", modal);
     }

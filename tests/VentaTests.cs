@@ -227,7 +227,6 @@ public class VentaTests : Venta
         Assert.Contains("saldoPendienteText: [0]", Usuario("set PagoHandler/importesContent/FilaImporte(Clone)#2.AbonoInput 2380", "show PagoHandler"));
         Assert.Contains(": Debe ingresar comprobate para el importe.", Usuario("call PagoHandler.RegistrarPago", "wait", "show ModalHandler"));
         Usuario("set PagoHandler/importesContent/FilaImporte(Clone)#2.ComprobanteInput TD-9", "call PagoHandler.RegistrarPago", "wait");
-        Assert.DoesNotContain("FilaItem", Usuario("show PosHandler/ItemsTransform")); // el voucher cobrado sale del carro de la venta
         Documento d = DataManager.Instance.documentoConsultado;
         Assert.Equal(1, d.IdTipoPago);
         Api.ObtenerPagosPorCajaYDia(DataManager.Instance.CajaActual.Id, DateTime.Today);
@@ -242,6 +241,19 @@ public class VentaTests : Venta
         Assert.Equal(8570m, DataManager.Instance.documentoConsultado.Total);
         Assert.Equal(d.NumeroDocumento, DataManager.Instance.documentoConsultado.NumeroDocumento);
         Assert.Contains("Stock: \"7\"", Stock("A"));
+    }
+
+    [Fact]
+    public void ElVoucherCobradoNoQuedaEnElCarroDeLaVentaSiguiente()
+    {
+        Datos();
+        Entrar();
+        Usuario(L(AbrirPOS(), Agregar("A"), Emitir("Voucher"), "close PosHandler", "open VoucherHandler", "wait", $"set VoucherHandler.searchNRut {RutCliente}",
+            "call VoucherHandler.AplicarFiltrosVoucher", "call VoucherHandler/ColumnTransform/FilaVoucher(Clone).Seleccionar", "call VoucherHandler.ValidarVoucher", "wait",
+            "open PagoHandler", "call PagoHandler.FormularioDePago", "set PagoHandler/importesContent/FilaImporte(Clone).AbonoInput 1190",
+            "set PagoHandler/importesContent/FilaImporte(Clone).ComprobanteInput E-1", "call PagoHandler.RegistrarPago", "wait", "close PagoHandler", "close VoucherHandler",
+            AbrirPOS(), Agregar("B"), Emitir("Voucher")));
+        Assert.Equal(5000m, DataManager.Instance.documentoConsultado.Total);
     }
 
     [Fact]
