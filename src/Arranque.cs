@@ -16,7 +16,7 @@ public static class Arranque
         // Clientes, proveedores y servicios
         typeof(ClientesHandler), typeof(VistaClienteParticular), typeof(VistaClienteEmpresa),
         typeof(ProveedoresHandler), typeof(VistaProveedor), typeof(ServiciosHandler), typeof(VistaServicio), typeof(VistaCategoriaServicios),
-        // Clasificaciones, productos y planillas Excel: los Campos de cada formulario (con el largo que la escena les daba)
+        // Clasificaciones, productos y planillas Excel
         typeof(ClasificacionesHandler), typeof(VistaCategoriaySubcategorias), typeof(VistaMarcas), typeof(VistaMedidas),
         typeof(ProductosHandler), typeof(VistaProducto), typeof(VistaDettalleProducto), typeof(ExcelFileLoader),
         // Stock, negocios y facturas
@@ -104,7 +104,7 @@ public static class Arranque
         "modificarServicio -> VistaServicio.FormularioModificarServicio",
         "modificarServicio -> VistaServicio.SetActive(true)",
         "DescuentosServiciosParticularRecibidos -> VistaServicio.ListarDescuentos",
-        // Clasificaciones, productos y planillas Excel: los Campos de cada formulario (con el largo que la escena les daba)
+        // Clasificaciones, productos y planillas Excel
         "ListaMarcasRecibida -> ClasificacionesHandler.ListarMarcas",
         "ListaCategoriasRecibida -> ClasificacionesHandler.ListarCategorias",
         "MarcaModificacionOAltaExitoso -> ClasificacionesHandler.RecargarMarcas",
