@@ -383,10 +383,10 @@ public partial class ApiController : MonoBehaviour
 
         yield return categoriaRequest.SendWebRequest();
 
-        JSONNode jsonResult = JSON.Parse(categoriaRequest.downloadHandler.text);
         DataManager.Instance.LimpiarCategorias();
         try
         {
+            JSONNode jsonResult = JSON.Parse(categoriaRequest.downloadHandler.text);
             JSONArray categorias = jsonResult["objetoGenerico"].AsArray;
 
             if (!jsonResult["success"].AsBool)
@@ -539,11 +539,11 @@ public partial class ApiController : MonoBehaviour
 
         yield return ClientesRequest.SendWebRequest();
 
-        JSONNode jsonResult = JSON.Parse(ClientesRequest.downloadHandler.text);
         this.DataManager.LimpiarClientes();
 
         try
         {
+            JSONNode jsonResult = JSON.Parse(ClientesRequest.downloadHandler.text);
             JSONArray clientes = jsonResult["objetoGenerico"].AsArray;
 
             if (!jsonResult["success"].AsBool)
@@ -774,6 +774,8 @@ public partial class ApiController : MonoBehaviour
                 Modal.Raise(jsonResult["mensaje"]);
                 AltaClientesExitosa.Raise();
             }
+
+            OffCargaScreen.Raise();
         }
         catch (Exception e)
         {
@@ -808,6 +810,8 @@ public partial class ApiController : MonoBehaviour
                 Modal.Raise(jsonResult["mensaje"]);
                 AltaClientesExitosa.Raise();
             }
+
+            OffCargaScreen.Raise();
         }
         catch (Exception e)
         {
@@ -827,10 +831,10 @@ public partial class ApiController : MonoBehaviour
 
         yield return ClientesRequest.SendWebRequest();
 
-        JSONArray jsonResult = (JSONArray)JSON.Parse(ClientesRequest.downloadHandler.text);
-
         try
         {
+            JSONArray jsonResult = (JSONArray)JSON.Parse(ClientesRequest.downloadHandler.text);
+
             Debug.Log(jsonResult);
         }
         catch (Exception e)

@@ -22,12 +22,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return personaRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(personaRequest.downloadHandler.text);
-
         DataManager.Instance.PersonaConsultada = null;
 
         try
         {
+            JSONNode data = JSON.Parse(personaRequest.downloadHandler.text);
+
             bool success = data["success"].AsBool;
 
             if (!success)
@@ -101,12 +101,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return cargosRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(cargosRequest.downloadHandler.text);
-
         DataManager.Instance.LimpiarCargos();
 
         try
         {
+            JSONNode data = JSON.Parse(cargosRequest.downloadHandler.text);
+
             JSONArray cargosArray = data["objetoGenerico"].AsArray;
             bool success =data["success"].AsBool;
 
@@ -173,12 +173,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return cajasRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(cajasRequest.downloadHandler.text);
-
         DataManager.cajasConsultadas.Clear();
 
         try
         {
+            JSONNode data = JSON.Parse(cajasRequest.downloadHandler.text);
+
             bool success = data["success"].AsBool;
 
             if (!success)
@@ -279,12 +279,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return sucursalesRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(sucursalesRequest.downloadHandler.text);
-
         DataManager.LimpiarSucursales();
 
         try
         {
+            JSONNode data = JSON.Parse(sucursalesRequest.downloadHandler.text);
+
             JSONArray sucursalesArray = data["objetoGenerico"].AsArray;
             bool success = data["success"].AsBool;
 
@@ -417,12 +417,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return plazasRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(plazasRequest.downloadHandler.text);
-
         DataManager.LimpiarPlazas();
 
         try
         {
+            JSONNode data = JSON.Parse(plazasRequest.downloadHandler.text);
+
             JSONArray plazasArray = data["objetoGenerico"].AsArray;
             bool success = data["success"].AsBool;
 
@@ -681,12 +681,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return colaboradoresRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(colaboradoresRequest.downloadHandler.text);
-
         DataManager.Instance.colaboradores.Clear();
 
         try
         {
+            JSONNode data = JSON.Parse(colaboradoresRequest.downloadHandler.text);
+
             JSONArray colaboradoresArray = data["objetoGenerico"].AsArray;
             bool success = data["success"].AsBool;
 
@@ -797,12 +797,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return productosRequest.SendWebRequest();
 
-        JSONNode data = JSON.Parse(productosRequest.downloadHandler.text);
-
         DataManager.Instance.productos.Clear();
 
         try
         {
+            JSONNode data = JSON.Parse(productosRequest.downloadHandler.text);
+
             bool success = data["success"].AsBool;
 
             if (!success)

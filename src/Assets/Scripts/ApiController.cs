@@ -277,10 +277,11 @@ public partial class ApiController : MonoBehaviour
         yield return vehiculoRequest.SendWebRequest();
 
         string response = vehiculoRequest.downloadHandler.text;
-        var obj = JSON.Parse(response);
 
         try
         {
+            var obj = JSON.Parse(response);
+
             if (!obj["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -337,10 +338,11 @@ public partial class ApiController : MonoBehaviour
         yield return vehiculoRequest.SendWebRequest();
 
         string response = vehiculoRequest.downloadHandler.text;
-        var obj = JSON.Parse(response);
 
         try
         {
+            var obj = JSON.Parse(response);
+
             if (!obj["success"].AsBool)
             {
                 OffCargaScreen.Raise();

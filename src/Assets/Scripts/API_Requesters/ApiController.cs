@@ -307,10 +307,10 @@ public partial class ApiController : MonoBehaviour
 
         UnityWebRequest request = CreateRequestData(uri, RequestType.GET);
         yield return request.SendWebRequest();
-        var result = JSON.Parse(request.downloadHandler.text);
         DataManager.Instance.stockProductos.Clear();
         try
         {
+            var result = JSON.Parse(request.downloadHandler.text);
             if (!result["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -359,10 +359,10 @@ public partial class ApiController : MonoBehaviour
 
         UnityWebRequest ubicacionRequest = CreateRequestData(uri, RequestType.GET);
         yield return ubicacionRequest.SendWebRequest();
-        var result = JSON.Parse(ubicacionRequest.downloadHandler.text);
         DataManager.Instance.ubicaciones.Clear();
         try
         {
+            var result = JSON.Parse(ubicacionRequest.downloadHandler.text);
             if (!result["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -414,11 +414,12 @@ public partial class ApiController : MonoBehaviour
 
         UnityWebRequest stockRequest = CreateRequestData(uri, RequestType.POST, model);
         yield return stockRequest.SendWebRequest();
-        var result = JSON.Parse(stockRequest.downloadHandler.text);
 
         DataManager.Instance.stockConsultado.Clear();
         try
         {
+            var result = JSON.Parse(stockRequest.downloadHandler.text);
+
             if (!result["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -511,10 +512,10 @@ public partial class ApiController : MonoBehaviour
 
         UnityWebRequest ubicacionRequest = CreateRequestData(uri, RequestType.POST, model);
         yield return ubicacionRequest.SendWebRequest();
-        var result = JSON.Parse(ubicacionRequest.downloadHandler.text);
         DataManager.Instance.ubicacionStockConsultado.Clear();
         try
         {
+            var result = JSON.Parse(ubicacionRequest.downloadHandler.text);
             if (!result["success"].AsBool)
             {
                 OffCargaScreen.Raise();

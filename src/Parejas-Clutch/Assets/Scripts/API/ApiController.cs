@@ -21,11 +21,12 @@ public partial class ApiController : MonoBehaviour
         };
         UnityWebRequest request = CreateRequestData(uri, RequestType.POST, model);
         yield return request.SendWebRequest();
-        var N = JSON.Parse(request.downloadHandler.text);
 
         DataManager.Instance.productosVenta.Clear();
         try
         {
+            var N = JSON.Parse(request.downloadHandler.text);
+
             if (!N["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -252,11 +253,12 @@ public partial class ApiController : MonoBehaviour
         string uri = DEFAULT_API + GET_MARCAS;
         var marcaRequest = CreateRequestData(uri, RequestType.GET, null);
         yield return marcaRequest.SendWebRequest();
-        var N = JSON.Parse(marcaRequest.downloadHandler.text);
 
         DataManager.Instance.LimpiarMarcas();
         try
         {
+            var N = JSON.Parse(marcaRequest.downloadHandler.text);
+
             var data = N["objetoGenerico"].AsArray;
 
             if (!N["success"].AsBool)
@@ -354,11 +356,12 @@ public partial class ApiController : MonoBehaviour
         string uri = DEFAULT_API + GET_MEDIDAS;
         var medidaRequest = CreateRequestData(uri, RequestType.GET, null);
         yield return medidaRequest.SendWebRequest();
-        var N = JSON.Parse(medidaRequest.downloadHandler.text);
 
         DataManager.Instance.LimpiarMedias();
         try
         {
+            var N = JSON.Parse(medidaRequest.downloadHandler.text);
+
             var data = N["objetoGenerico"].AsArray;
 
             if (!N["success"].AsBool)
@@ -456,12 +459,13 @@ public partial class ApiController : MonoBehaviour
         string uri = DEFAULT_API + GET_ORIGENES;
         var origenRequest = CreateRequestData(uri, RequestType.GET, null);
         yield return origenRequest.SendWebRequest();
-        var N = JSON.Parse(origenRequest.downloadHandler.text);
 
         DataManager.Instance.LimpiarOrigenes();
 
         try
         {
+            var N = JSON.Parse(origenRequest.downloadHandler.text);
+
             var data = N["objetoGenerico"].AsArray;
 
             if (!N["success"].AsBool)
