@@ -45,6 +45,19 @@ public class FacturasTests : EscenaStock
     }
 
     [Fact]
+    public void UnCostoConDecimalesNoCambiaAlVolverAGuardarElNegocio()
+    {
+        Entrar();
+        int producto = Producto("ND" + U);
+        Negocio("ND" + U);
+        Precio("1234,5", "3000");
+        Negocio("ND" + U);
+        Usuario("set VistaNegocio.PrecioVentaPublico_field 3100", "call VistaNegocio.AltaNegocio", "wait");
+        Usuario($"call ApiController.ObtenerHistorialNegocio {producto} 1", "wait");
+        Assert.Equal(new[] { 1234.5m, 1234.5m }, DataManager.Instance.historialNegocios.Select(n => n.CostoFacturaNeto));
+    }
+
+    [Fact]
     public void UnCostoOUnPrecioEnCeroNoSeGuardan()
     {
         Entrar();

@@ -205,7 +205,7 @@ public class VistaNegocio : MonoBehaviour {
 
     public void AsignarCostoDesUltimaFactura()
     {
-        CostoFactura_field.SetInput(facturaHandler.GetCostoCostoUltimaFactura().ToString());
+        CostoFactura_field.SetInput(facturaHandler.GetCostoCostoUltimaFactura().ToString(cultura));
         RecalcularCosto();
 
     }
@@ -343,20 +343,21 @@ public class VistaNegocio : MonoBehaviour {
             decimal OtrosCostosAux = DataManager.Instance.NegocioConsultado.OtrosCostos;
             float MargenAux = (float)DataManager.Instance.NegocioConsultado.Margen.Value;
             
-            CostoFactura_field.SetInput(NetoAux.ToString());
-            LeyRep_field.SetInput(LeyREPAux.ToString());
+            CostoFactura_field.SetInput(NetoAux.ToString(cultura));
+            LeyRep_field.SetInput(LeyREPAux.ToString(cultura));
             LeyRep_Porcentaje_field.SetInput(LeyREPPorcentajeAux.ToString());
-            Flete_field.SetInput(FleteAux.ToString());
+            Flete_field.SetInput(FleteAux.ToString(cultura));
             Flete_Porcentaje_field.SetInput(FletePorcentajeAux.ToString());
             Credito_Procentaje_field.SetInput(CreditoPorcentajeAux.ToString());
             Variacion_Porcentaje_field.SetInput(VariacionAux.ToString());
-            OtrosCostos_field.SetInput(OtrosCostosAux.ToString());
+            OtrosCostos_field.SetInput(OtrosCostosAux.ToString(cultura));
             Margen_Porcentaje_field.SetInput(MargenAux.ToString());
-            PrecioVentaPublico_field.SetInput(PrecioVentaAux.ToString());
+            PrecioVentaPublico_field.SetInput(PrecioVentaAux.ToString(cultura));
 
             ValorNeto = PrecioVentaFinal / 1.19m;
             IvaCalculado = PrecioVentaFinal - ValorNeto;
             Margen = ValorNeto - CostoTotal;
+            MargenIngresado = MargenAux;
             // Calcula el precio de venta sugerido con el margen ya seteado.
             if (CostoTotal > 0) // Asegurarse de que el costo total sea mayor que 0
             {
@@ -462,18 +463,18 @@ public class VistaNegocio : MonoBehaviour {
         warning = "Revisar los siguientes valores : "; // Reiniciar el texto de advertencia
 
         // Validación y asignación de campos opcionales (valores por defecto si están vacíos)
-        NegocioIngresado.LeyRep = auxLeyRepValor != "" ? decimal.Parse(auxLeyRepValor) : 0;
-        NegocioIngresado.Flete = auxFleteValor != "" ? decimal.Parse(auxFleteValor) : 0;
+        NegocioIngresado.LeyRep = auxLeyRepValor != "" ? (decimal.TryParse(auxLeyRepValor, NumberStyles.Any, cultura, out decimal auxLeyRepDec) ? auxLeyRepDec : 0) : 0;
+        NegocioIngresado.Flete = auxFleteValor != "" ? (decimal.TryParse(auxFleteValor, NumberStyles.Any, cultura, out decimal auxFleteDec) ? auxFleteDec : 0) : 0;
         NegocioIngresado.LeyRepPorcentaje = auxLeyRepPorcentaje != "" ? (float?)(float.TryParse(auxLeyRepPorcentaje, out float aux) ? aux : 0) : 0;
         NegocioIngresado.FletePorcentaje = auxFletePorcentaje != "" ? (float?)(float.TryParse(auxFletePorcentaje, out float auxFlete) ? auxFlete : 0) : 0;
         NegocioIngresado.CreditoPorcentaje = auxCreditoPorcentaje != "" ? (float?)(float.TryParse(auxCreditoPorcentaje, out float auxCredito) ? auxCredito : 0) : 0;
         NegocioIngresado.VariacionPorcentaje = auxVariacionPorcentaje != "" ? (float?)(float.TryParse(auxVariacionPorcentaje, out float auxVariacion) ? auxVariacion : 0) : 0;
-        NegocioIngresado.OtrosCostos = auxOtrosCostos != "" ? decimal.Parse(auxOtrosCostos) : 0;
+        NegocioIngresado.OtrosCostos = auxOtrosCostos != "" ? (decimal.TryParse(auxOtrosCostos, NumberStyles.Any, cultura, out decimal auxOtrosDec) ? auxOtrosDec : 0) : 0;
 
         // Validación y asignación de campos obligatorios
-        if (auxCostoNetoFactura != "")
+        if (auxCostoNetoFactura != "" && decimal.TryParse(auxCostoNetoFactura, NumberStyles.Any, cultura, out decimal auxCostoNeto))
         {
-            NegocioIngresado.CostoFacturaNeto = decimal.Parse(auxCostoNetoFactura);
+            NegocioIngresado.CostoFacturaNeto = auxCostoNeto;
         }
         else
         {
@@ -521,9 +522,9 @@ public class VistaNegocio : MonoBehaviour {
             flagCampos = false;
         }
 
-        if (auxPrecioVentaFinal != "")
+        if (auxPrecioVentaFinal != "" && decimal.TryParse(auxPrecioVentaFinal, NumberStyles.Any, cultura, out decimal auxPrecioFinal))
         {
-            NegocioIngresado.PrecioFinal = decimal.Parse(auxPrecioVentaFinal);
+            NegocioIngresado.PrecioFinal = auxPrecioFinal;
         }
         else
         {
