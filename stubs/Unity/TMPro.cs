@@ -90,6 +90,8 @@ namespace TMPro
             }
         }
 
+        public void SetValueWithoutNotify(int input) { if (list.Count > 0) index = Mathf.Clamp(input, 0, list.Count - 1); RefreshShownValue(); }
+
         public void AddOptions(List<string> options) { list.AddRange(options.Select(o => new OptionData(o))); RefreshShownValue(); }
         public void AddOptions(List<OptionData> options) { list.AddRange(options); RefreshShownValue(); }
         public void ClearOptions() { list.Clear(); index = 0; RefreshShownValue(); }

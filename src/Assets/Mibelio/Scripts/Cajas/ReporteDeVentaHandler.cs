@@ -61,6 +61,12 @@ public class ReporteDeVentaHandler : MonoBehaviour
         LimpiarListaCategorias();
         LimpiarTotales();
         sucursalSeleccionada = DataManager.Instance.sucursalActual.id;
+        int indiceSucursal = DataManager.Instance.sucursales.FindIndex(s => s.id == sucursalSeleccionada);
+        if (indiceSucursal >= 0 && indiceSucursal < Sucursales.options.Count)
+        {
+            Sucursales.SetValueWithoutNotify(indiceSucursal);
+            Sucursales.RefreshShownValue();
+        }
         datePickerInicio.PreloadCurrentDate(); datePickerFin.PreloadCurrentDate(); // las fechas antes de pedir
         SolicitarReporteDeVentas();
     }
@@ -235,6 +241,9 @@ public class ReporteDeVentaHandler : MonoBehaviour
             LimpiarListaItems();
             LimpiarListaCategorias();
             LimpiarTotales();
+            ventasRegistradas = new List<ItemVendidoViewModel>();
+            ventasActuales = new List<ItemVendidoViewModel>();
+            InicializarPaginacion(0);
             RespuestaConsulta("0 Items encontrados en el rango de fechas.");
             return;
         }
