@@ -125,7 +125,7 @@ public partial class ApiController : MonoBehaviour
                         IdServicio = operadorNode["idServicio"].AsInt,
                         IdOperador = operadorNode["idOperador"].AsInt,
                         IdEstadoServicio = operadorNode["idEstadoServicio"].AsInt,
-                        ValorServicio = (decimal)operadorNode["valorServicio"].AsFloat,
+                        ValorServicio = (decimal)operadorNode["valorServicio"].AsDouble,
                         Fecha = operadorNode["fecha"] != null && !string.IsNullOrEmpty(operadorNode["fecha"].Value) ? DateTime.Parse(operadorNode["fecha"].Value) : (DateTime?)null,
                         NombreServicio = operadorNode["nombreServicio"]
                     };
@@ -188,7 +188,7 @@ public partial class ApiController : MonoBehaviour
                         IdServicio = operadorNode["idServicio"].AsInt,
                         IdOperador = operadorNode["idOperador"].AsInt,
                         IdEstadoServicio = operadorNode["idEstadoServicio"].AsInt,
-                        ValorServicio = (decimal)operadorNode["valorServicio"].AsFloat,
+                        ValorServicio = (decimal)operadorNode["valorServicio"].AsDouble,
                         Fecha = operadorNode["fecha"] != null && !string.IsNullOrEmpty(operadorNode["fecha"].Value) ? DateTime.Parse(operadorNode["fecha"].Value) : (DateTime?)null,
                         NombreServicio = operadorNode["nombreServicio"]
                     };
