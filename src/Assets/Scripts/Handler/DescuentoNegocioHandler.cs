@@ -60,6 +60,7 @@ public class DescuentoNegocioHandler : MonoBehaviour
         if (descuentosConsultados.Count == 0)
         {
             descuentoOutText.text = "0 Descuentos encontrados.";
+            LimpiarDatosPaginacion();
             return;
         }
 
