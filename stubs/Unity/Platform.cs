@@ -20,6 +20,7 @@ namespace UnityEngine
     {
         public static string version => "1.0";
         public static void Quit() => Host.quit = true;
+        public static string streamingAssetsPath => Path.GetFullPath(Path.Combine("Assets", "StreamingAssets")); // as in the editor: the project's folder
 
         public static string persistentDataPath
         {

@@ -114,14 +114,15 @@ public class CustomDropdownWithScroll : MonoBehaviour
     // Método para cargar el archivo Excel y leer los datos
     private void LoadExcelData()
     {
-        // Verificar si el archivo Excel existe
-        if (!File.Exists(excelFilePath))
+        // Verificar si el archivo Excel existe (en la build se busca en StreamingAssets)
+        string path = File.Exists(excelFilePath) ? excelFilePath : Path.Combine(Application.streamingAssetsPath, Path.GetFileName(excelFilePath));
+        if (!File.Exists(path))
         {
-            Debug.LogError($"El archivo Excel no se encuentra en la ruta especificada: {excelFilePath}");
+            Debug.LogError($"El archivo Excel no se encuentra en la ruta especificada: {path}");
             return;
         }
 
-        using (var stream = File.Open(excelFilePath, FileMode.Open, FileAccess.Read))
+        using (var stream = File.Open(path, FileMode.Open, FileAccess.Read))
         {
             var reader = ExcelReaderFactory.CreateReader(stream);
 
