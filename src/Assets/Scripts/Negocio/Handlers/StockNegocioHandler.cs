@@ -68,6 +68,7 @@ public class StockNegocioHandler : MonoBehaviour
 			BotonMoverStock.SetActive(false);
 			BotonRotacionStock.SetActive(false);
 			StockTotal = 0;
+			LimpiarFormulatio();
 			return;
 		}
 		else
