@@ -184,6 +184,21 @@ public class VentaTests : Venta
     }
 
     [Fact]
+    public void UnDescuentoDeLineaPuestoDespuesDelDeSucursalQuedaEnteroAlQuitarElDeSucursal()
+    {
+        Datos();
+        Api.CrearDescuentoYRelacionarProducto(new CrearDescuentoYRelacionarProductoViewModel { IdSucursal = 1, NombreDescuento = "P" + U, PorcentajeDescuento = 10, IdProducto = A });
+        Api.CrearDescuentoSucursal(new ViewModelDescuentoSucursal { IdSucursal = 1, NombreDescuento = "D5" + U, PorcentajeDescuento = 5, SinTermino = true });
+        Host.Wait();
+        Entrar();
+        Usuario(L(AbrirPOS(), Agregar("A"), "open AplicarDescuentoSucursal", "wait"));
+        Usuario($"call {Fila("AplicarDescuentoSucursal/ColumnTransform", "FilaDescuentoSucursalPOS", "D5" + U)}.AplicarDescuento");
+        string total = Usuario("call PosHandler/ItemsTransform/FilaItem(Clone).BuscarDescuentos", "wait", "call VistaListaDescuentos/descuentoContent/Fila_DescuentoProductoPOS(Clone).Aplicar",
+            "call AplicarDescuentoSucursal.QuitarDescuento", "show PosHandler");
+        Assert.Contains("TotalText: \"1.071\"", total); // 1.190 − 10 %
+    }
+
+    [Fact]
     public void ElDescuentoDeUnServicioNoPasaAlProductoDeIgualNumero()
     {
         Datos();

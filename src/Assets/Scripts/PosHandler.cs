@@ -63,6 +63,7 @@ public class PosHandler : MonoBehaviour
     [SerializeField] private GameObject BotonGenerarVoucher;
     [SerializeField] private GameObject BotonModificarVoucher;
     private float DescuentoAdicional = 0f; // Variable para almacenar el descuento adicional actual
+    private Dictionary<Item, decimal> descuentoAdicionalAplicado = new Dictionary<Item, decimal>(); // Descuento adicional unitario aplicado por ítem
 
     public GameObject DescuentoAdicionalPanel;
 
@@ -95,12 +96,14 @@ public class PosHandler : MonoBehaviour
     public void SiguientePagina()
     {
         paginacion.SiguientePagina();
+        LimpiarListaItems();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
         paginacion.PaginaAnterior();
+        LimpiarListaItems();
         ActualizarPagina();
     }
 
@@ -203,6 +206,7 @@ public class PosHandler : MonoBehaviour
             // Calcular el descuento adicional en base al precio unitario
             decimal descuentoAdicionalUnitario = item.PrecioUnitario * ((decimal)porcentaje / 100);
             item.DescuentoUnitario += descuentoAdicionalUnitario;
+            descuentoAdicionalAplicado[item] = descuentoAdicionalUnitario;
 
             // Recalcular el valor del ítem
             CalcularValorItem(item);
@@ -218,7 +222,7 @@ public class PosHandler : MonoBehaviour
         foreach (Item item in ListaActual)
         {
             // Revertir el descuento adicional
-            decimal descuentoAdicionalUnitario = item.PrecioUnitario * ((decimal)DescuentoAdicional / 100);
+            if (!descuentoAdicionalAplicado.TryGetValue(item, out decimal descuentoAdicionalUnitario)) { continue; }
             item.DescuentoUnitario -= descuentoAdicionalUnitario;
 
             // Evitar valores negativos en el descuento unitario
@@ -233,6 +237,7 @@ public class PosHandler : MonoBehaviour
 
         // Limpiar el descuento operativo actual
         DescuentoAdicional = 0f;
+        descuentoAdicionalAplicado.Clear();
 
         // Actualizar los totales y la lista visual
         ActualizarLista();
@@ -451,6 +456,7 @@ public class PosHandler : MonoBehaviour
         foreach (Item item in itemsProducto)
         {
             item.DescuentoUnitario = item.PrecioUnitario * descuento / 100;
+            descuentoAdicionalAplicado.Remove(item);
             item.DescuentoTotal = item.DescuentoUnitario * item.Cantidad;
             item.ValorTotal = item.PrecioUnitario * item.Cantidad - item.DescuentoTotal.GetValueOrDefault();
 
@@ -544,6 +550,7 @@ public class PosHandler : MonoBehaviour
 
         // Aplica el descuento al ítem
         itemServicio.DescuentoUnitario = itemServicio.PrecioUnitario * descuento / 100;
+        descuentoAdicionalAplicado.Remove(itemServicio);
         itemServicio.DescuentoTotal = itemServicio.DescuentoUnitario * itemServicio.Cantidad;
         itemServicio.ValorTotal = itemServicio.PrecioUnitario * itemServicio.Cantidad - itemServicio.DescuentoTotal.GetValueOrDefault();
 
