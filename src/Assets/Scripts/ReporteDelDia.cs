@@ -154,12 +154,14 @@ public class ReporteDelDia : MonoBehaviour
 
     public void SiguientePagina()
     {
+        if (paginacion == null) return;
         paginacion.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
+        if (paginacion == null) return;
         paginacion.PaginaAnterior();
         ActualizarPagina();
     }
