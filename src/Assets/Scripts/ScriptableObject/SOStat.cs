@@ -39,7 +39,7 @@ public class SOStat : ScriptableObject
     //Ejecuta la función exausted si la cantidad actual llega a cero
     public void ReduceAmount(float amount) 
     {
-        amount = amount - defenseAmount;
+        amount = Mathf.Max(0f, amount - defenseAmount);
         currentAmount = currentAmount - amount;
 
         if (currentAmount <= 0)
