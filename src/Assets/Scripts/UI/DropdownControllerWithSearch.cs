@@ -39,12 +39,14 @@ public class DropdownControllerWithSearch : MonoBehaviour
     public void InitializeWithNoOptions()
     {
         _options = new List<DropdownOption>{new DropdownOption("Sin Opciones", -1)};
+        filteredNames.Clear();
         UpdateDropdownList();
     }
 
     public void SetOptions(List<DropdownOption> options)
     {
         _options = new List<DropdownOption>(options);
+        filteredNames.Clear();
         UpdateDropdownList();
     }
 
