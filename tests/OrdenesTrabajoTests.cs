@@ -186,6 +186,18 @@ public class OrdenesTrabajoTests : Escena
     }
 
     [Fact]
+    public void QuitarTodoElCarroDeUnaOTGuardadaDevuelveSuStock()
+    {
+        Preparar();
+        Usuario(L(AbrirOT(OTGuardada()), "call CarroOTHandler/ItemsTransform/FilaItem(Clone).RemoverItem", "call CarroOTHandler/ItemsTransformServicios/FilaItem(Clone).RemoverItem",
+            "call OTHandler.GenerarOT", "wait"));
+        Assert.Empty(Datos.ordenConsultada.Carro.Items);
+        Api.ListarProductosNegocio(1);
+        Host.Wait();
+        Assert.Equal(11, Datos.productosVenta.Where(p => p.Id == idProducto).Sum(p => p.TotalStock)); // la OT de la API no bajó los 10: vuelve su unidad
+    }
+
+    [Fact]
     public void UnaEmpresaDesconocidaSeAvisaEnElClienteDeLaOT()
     {
         Entrar();

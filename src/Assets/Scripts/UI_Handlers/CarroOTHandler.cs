@@ -444,7 +444,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			throw new System.Exception("El descuento no se encontró.");
 		}
-		System.Collections.Generic.List<Item> items = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ListaActual, (Item i) => i.Codigo == productoConDescuento.Id));
+		System.Collections.Generic.List<Item> items = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ListaActual, (Item i) => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1));
 		if (items.Count == 0)
 		{
 			throw new System.Exception("El producto no se encuentra en la lista actual.");
@@ -466,7 +466,7 @@ public class CarroOTHandler : MonoBehaviour
 
 	public void QuitarDescuentoProducto()
 	{
-		System.Collections.Generic.List<Item> items = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ListaActual, (Item i) => i.Codigo == productoConDescuento.Id));
+		System.Collections.Generic.List<Item> items = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ListaActual, (Item i) => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1));
 		if (items.Count == 0)
 		{
 			throw new System.Exception("El producto no se encuentra en la lista actual.");
@@ -487,7 +487,7 @@ public class CarroOTHandler : MonoBehaviour
 
 	public void QuitarDescuentoServicio()
 	{
-		Item item = System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item i) => i.Codigo == servicioConDescuento.Id);
+		Item item = System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item i) => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
 		if (item == null)
 		{
 			throw new System.Exception("El servicio no se encuentra en la lista actual.");
@@ -511,7 +511,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			throw new System.Exception("El descuento no se encontró.");
 		}
-		Item item = System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item i) => i.Codigo == servicioConDescuento.Id);
+		Item item = System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item i) => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
 		if (item == null)
 		{
 			throw new System.Exception("El servicio no se encuentra en la lista actual.");
@@ -535,7 +535,10 @@ public class CarroOTHandler : MonoBehaviour
 		if (productos.Count == 0 && servicios.Count == 0)
 		{
 			RespuestaConsulta("0 Items encontrados.");
-			LimpiarCarro();
+			DesactivarBotones();
+			LimpiarTotales();
+			LimpiarDatosPaginacion();
+			LimpiarDatosPaginacionServicios();
 		}
 		else
 		{
