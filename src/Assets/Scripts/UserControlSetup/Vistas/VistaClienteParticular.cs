@@ -165,6 +165,8 @@ public class VistaClienteParticular : MonoBehaviour
             else
                 warning += " Telefono secundario debe incluir simbolo '+',";
 
+            if (TelefonoSecundario != "")
+                formularioValido = false;
         }
 
             
