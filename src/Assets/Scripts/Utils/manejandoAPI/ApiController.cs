@@ -808,7 +808,8 @@ public partial class ApiController : MonoBehaviour
             }
             else
             {
-                Modal.Raise("Error: El objetoGenerico no es un JSONObject.");
+                OffCargaScreen.Raise();
+                Modal.Raise(response["success"].AsBool ? "Error: El objetoGenerico no es un JSONObject." : (string)response["error"]);
             }
         }
         catch (Exception e)
