@@ -452,12 +452,14 @@ public void LimpiarProducto()
             }
             else
             {
+                PorcentajeIngresado = 0;
                 Descuento_text.text = "0.00";
                 ValorConDescuento_text.text = (DataManager.Instance.NegocioConsultado.PrecioFinal).ToString("0.00");
             }
         }
         else
         {
+            PorcentajeIngresado = 0;
             Descuento_text.text = "0.00";
             ValorConDescuento_text.text = (DataManager.Instance.NegocioConsultado.PrecioFinal).ToString("0.00");
         }
@@ -491,12 +493,14 @@ public void LimpiarProducto()
             }
             else
             {
+                PorcentajeIngresado = 0;
                 Descuento_text.text = "0.00";
                 ValorConDescuento_text.text = (DataManager.Instance.NegocioConsultado.PrecioFinal).ToString("0.00");
             }
         }
         else
         {
+            PorcentajeIngresado = 0;
             Descuento_text.text = "0.00";
             ValorConDescuento_text.text = (DataManager.Instance.NegocioConsultado.PrecioFinal).ToString("0.00");
         }
