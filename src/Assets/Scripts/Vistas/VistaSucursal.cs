@@ -259,6 +259,7 @@ public class VistaSucursal : MonoBehaviour
                 {
                     warning += " Teléfono secundario debe incluir símbolo '+',";
                 }
+                tempBool = false;
             }
         }
         if (PlazasDropdownWithSearch.SelectedId == null || PlazasDropdownWithSearch.SelectedId == -1)
