@@ -63,6 +63,7 @@ public class Campo : MonoBehaviour
 
     private void ConvertirAMayusculas(string texto)
     {
+        if (!soloMayusculas) return;
         Contenido.text = texto.ToUpper();
     }
 
@@ -207,6 +208,7 @@ public class Campo : MonoBehaviour
 
     public void DatoObligatorio()
     {
+        if (OutText == null) return;
         OutText.text = "Dato Obligatorio";
     }
 
