@@ -94,7 +94,17 @@ public class ExcelFileLoader : MonoBehaviour
         {
             Debug.Log("Archivo seleccionado: " + filePath);
             infoText.text = "Archivo seleccionado: " + Path.GetFileName(filePath);
-            LoadExcelProductoData(filePath);
+            try
+            {
+                LoadExcelProductoData(filePath);
+            }
+            catch (Exception ex)
+            {
+                Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+                infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+                Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+                OffCarga.Raise();
+            }
         }
         else
         {
@@ -227,7 +237,17 @@ public class ExcelFileLoader : MonoBehaviour
         {
             Debug.Log("Archivo seleccionado: " + filePath);
             infoText.text = "Archivo seleccionado: " + Path.GetFileName(filePath);
-            LoadExcelServicioData(filePath);
+            try
+            {
+                LoadExcelServicioData(filePath);
+            }
+            catch (Exception ex)
+            {
+                Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+                infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+                Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+                OffCarga.Raise();
+            }
         }
         else
         {
@@ -330,7 +350,17 @@ public class ExcelFileLoader : MonoBehaviour
         {
             Debug.Log("Archivo seleccionado: " + filePath);
             infoText.text = "Archivo seleccionado: " + Path.GetFileName(filePath);
-            LoadExcelNegocioData(filePath);
+            try
+            {
+                LoadExcelNegocioData(filePath);
+            }
+            catch (Exception ex)
+            {
+                Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+                infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+                Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+                OffCarga.Raise();
+            }
         }
         else
         {
