@@ -130,6 +130,7 @@ public class NegocioFacturaHandler : MonoBehaviour
     {
         
         InicializarPaginacion(itemsEnFactura.Count);
+        FilasUI.Clear();
         ActualizarPagina();
     }
 
@@ -138,31 +139,37 @@ public class NegocioFacturaHandler : MonoBehaviour
     public void ActualizarPagina()
     {
 
-        LimpiarLista(ItemsTransform);
+        if (FilasUI.Count == 0)
+        {
+            LimpiarLista(ItemsTransform);
+
+            for (int i = 0; i < itemsEnFactura.Count; i++)
+            {
+                Item item = itemsEnFactura[i];
+
+                FilaNegocioFactura prefab = Instantiate(filaNegocio, ItemsTransform);
+
+                int index = i + 1;
+                PopularDatosItem(prefab, item, index);
+
+                prefab.Handler = this;
+                prefab.AgregarNavegacion();
+
+
+
+
+                FilasUI.Add(prefab);
+
+
+            }
+        }
 
         botonPaginaAnterior.interactable = !paginacion.EsPrimeraPagina();
         botonPaginaSiguiente.interactable = !paginacion.EsUltimaPagina();
 
-        FilasUI.Clear();
-
-        for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), itemsEnFactura.Count); i++)
+        for (int i = 0; i < FilasUI.Count; i++)
         {
-            Item item = itemsEnFactura[i];
-
-            FilaNegocioFactura prefab = Instantiate(filaNegocio, ItemsTransform);
-
-            int index = i + 1;
-            PopularDatosItem(prefab, item, index);
-
-            prefab.Handler = this;
-            prefab.AgregarNavegacion();
-
-
-
-
-            FilasUI.Add(prefab);
-
-
+            FilasUI[i].gameObject.SetActive(i >= paginacion.ObtenerIndiceInicio() && i < paginacion.ObtenerIndiceFinal());
         }
 
 
@@ -347,6 +354,7 @@ public class NegocioFacturaHandler : MonoBehaviour
                 Destroy(ItemsTransform.GetChild(i).gameObject);
             }
         }
+        FilasUI.Clear();
 
 
         
