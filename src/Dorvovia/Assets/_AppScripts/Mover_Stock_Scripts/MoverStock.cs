@@ -185,6 +185,12 @@ public class MoverStock : MonoBehaviour
                 return formularioValido;
             }
         }
+        else
+        {
+            warning += " Debe ingresar la cantidad a mover,";
+            formularioValido = false;
+            return formularioValido;
+        }
 
 
         
