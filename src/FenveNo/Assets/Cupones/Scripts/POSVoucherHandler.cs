@@ -193,8 +193,8 @@ public class POSVoucherHandler : MonoBehaviour
         NumeroDocumentoText.text = documentoConsultado.NumeroDocumento.ToString();
         NumeroDocumentoText.text = "N. Documento : " + documentoConsultado.NumeroDocumento.ToString();
 
-        Rut_Text.text = "Rut : " + documentoConsultado.RutReceptor.ToString();
-        NombreCliente_Text.text = "Cliente : " + documentoConsultado.NombreReceptor.ToString();
+        Rut_Text.text = "Rut : " + documentoConsultado.RutReceptor;
+        NombreCliente_Text.text = "Cliente : " + documentoConsultado.NombreReceptor;
 
         POS.CargarLista(documentoConsultado.ListaItem);
 
