@@ -461,7 +461,7 @@ public partial class ApiController : MonoBehaviour
 
     private IEnumerator ObtenerPagoPorIdDocumentoAPI(int idDocumento)
     {
-        string url = DEFAULT_API + "ObtenerPagoPorIdDocumento";
+        string url = DEFAULT_API + GET_PAGO;
 
         // Crear un objeto parametro para enviar en el cuerpo de la solicitud
         IdDocumentoViewModel parametro = new IdDocumentoViewModel
