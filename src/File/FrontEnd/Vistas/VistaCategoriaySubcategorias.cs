@@ -139,7 +139,9 @@ public class VistaCategoriaySubcategorias : MonoBehaviour
     {
         // Convert the list of subcategories to dropdown options
         List<DropdownOption> options = new List<DropdownOption>();
-        foreach (var subcategoria in DataManager.Instance.categorias.Find(p => p.Id == CategoriaAModificarSubcategoriaDropdown.SelectedId).Subcategorias)
+        var categoriaConSubcategorias = DataManager.Instance.categorias.Find(p => p.Id == CategoriaAModificarSubcategoriaDropdown.SelectedId);
+        if (categoriaConSubcategorias != null)
+        foreach (var subcategoria in categoriaConSubcategorias.Subcategorias)
         {
             DropdownOption op = new DropdownOption(subcategoria.Nombre, subcategoria.Id);
 
