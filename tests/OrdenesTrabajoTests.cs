@@ -80,7 +80,7 @@ public class OrdenesTrabajoTests : Escena
     {
         Preparar();
         string ot = Usuario(L("open OTHandler", "wait", Cliente,
-            $"set VehiculoHandler.Patente_field N{U}", "call VehiculoHandler.ConsultarPatenteIngresada", "wait", "show VehiculoHandler/OutText", "set VehiculoHandler.Kilometraje_field 52000",
+            $"set VehiculoHandler.Patente_field N{U}", "call VehiculoHandler.ConsultarPatenteIngresada", "wait", "show VehiculoHandler/OutText", "set VehiculoHandler.Kilometraje_field 52000", "set VehiculoHandler.Chassis_field CH-77", "set VehiculoHandler.Color_field Rojo",
             Producto, Producto, Servicio(srv1), Servicio(srv2), CargoExtra, Operador(1), Operador(2),
             "open VistaSupervisor", $"set VistaSupervisor.ColaboradoresDropdown {mecanico}", "call VistaSupervisor/itemTemplate(Clone).onClick", "call VistaSupervisor.AsignarColaborador",
             $"set OTHandler.Solicitante_field Sol {U}", "set OTHandler.Comentario_field Frenos con ruido", "call OTHandler.GenerarOT", "wait",
@@ -92,6 +92,7 @@ public class OrdenesTrabajoTests : Escena
         Assert.Contains($"Supervisor_Text: \"{mecanico}\"", ot);
         Assert.Contains("TotalText: \"33.000\"", ot); // 2 x 5.000 + 12.000 + 8.000 + 3.000
         Assert.Equal((rut, "N" + U, 52000, 1, idMecanico, 20000m), (o.RutCliente, o.Patente, o.Kilometraje, o.IdEstadoOT, o.IdSupervisor, o.ValorServicios));
+        Assert.Equal(("CH-77", "ROJO"), (o.Chassis, o.Color));
         Assert.Equal(new[] { "1:2", "2:1", "2:1", "3:1" }, o.Carro.Items.Select(i => i.IdTipoItem + ":" + i.Cantidad).OrderBy(x => x));
         Assert.Equal(new[] { srv1, srv2 }.OrderBy(x => x), Datos.operadoresConsultados.Where(x => x.IdOperador == idMecanico).Select(x => x.IdServicio).OrderBy(x => x));
         Api.ListarProductosNegocio(1);

@@ -143,6 +143,7 @@ public class VehiculoHandler : MonoBehaviour
             else
             {
                 warning += "Kilometraje debe ser un número válido, ";
+                flag = false;
             }
         }
 
@@ -156,6 +157,7 @@ public class VehiculoHandler : MonoBehaviour
             else
             {
                 warning += "Proximo Servicio debe ser un número válido, ";
+                flag = false;
             }
         }
 
@@ -169,6 +171,7 @@ public class VehiculoHandler : MonoBehaviour
             else
             {
                 warning += "Kilometraje Salida debe ser un número válido, ";
+                flag = false;
             }
         }
             
@@ -190,6 +193,8 @@ public class VehiculoHandler : MonoBehaviour
         vActual.Version = Version_field.GetInput();
         vActual.Modelo = Modelo_field.GetInput();
         vActual.Motor = Motor_field.GetInput();
+        vActual.Chassis = Chassis_field.GetInput();
+        vActual.Color = Color_field.GetInput();
         vActual.Faire = FAire_field.GetInput();
         vActual.Faceite = FAceite_field.GetInput();
         vActual.Fcabina = FCabina_field.GetInput();
