@@ -75,9 +75,14 @@ public class FacturasNegocioHandler : MonoBehaviour
         if (DataManager.Instance.factrurasIngresadas.Count == 0)
         {
             facturasOutText.text = "0 Facturas de Compra encontradas.";
+            facturasConsultadas = new();
             CostoUltimaFactura = 0;
             CostoPromedioPonderado = 0;
             ValorTotalEnStock = 0;
+            UpdateCostoUltimaFactura();
+            UpdateCostoPromedioPonderado();
+            UpdateValorTotalStock();
+            LimpiarDatosPaginacion();
             return;
         }
 
