@@ -67,12 +67,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return req.SendWebRequest();
 
-        JSONNode node = JSON.Parse(req.downloadHandler.text);
-
         DataManager.Instance.proveedoresProductoConsultados.Clear();
 
         try
         {
+            JSONNode node = JSON.Parse(req.downloadHandler.text);
+
             if (node["success"].AsBool == false)
             {
                 OffCargaScreen.Raise();
@@ -110,10 +110,10 @@ public partial class ApiController : MonoBehaviour
 
         yield return req.SendWebRequest();
 
-        JSONNode node = JSON.Parse(req.downloadHandler.text);
-
         try
         {
+            JSONNode node = JSON.Parse(req.downloadHandler.text);
+
             if (node["success"].AsBool == false)
             {
                 OffCargaScreen.Raise();
@@ -145,14 +145,15 @@ public partial class ApiController : MonoBehaviour
 
         yield return req.SendWebRequest();
 
-        JSONNode node = JSON.Parse(req.downloadHandler.text);
-
         DataManager.Instance.proveedores.Clear();
 
         try
         {
+            JSONNode node = JSON.Parse(req.downloadHandler.text);
+
             if (node["success"].AsBool == false)
             {
+                OffCargaScreen.Raise();
                 Modal.Raise((string)node["error"]);
                 yield break;
             }
