@@ -116,7 +116,7 @@ public class Campo : MonoBehaviour
 
         if (_rut.All(c => c == '0'))
         {
-            UpdateOutText("Rut inválido - solo contiene ceros");
+            UpdateOutText(_rut.Length > 0 ? "Rut inválido - solo contiene ceros" : "");
             return;
         }
 
