@@ -153,6 +153,7 @@ public class ProductosTests : Escena
         Assert.Equal($"B{U}01 B{U}10 B{U}11", Codigos($"B{U}*1"));
         Assert.Equal($"B{U}10 B{U}11", Codigos($"B{U}1*"));
         Assert.Equal($"B{U}02", Codigos($"*{U}02"));
+        Assert.Equal("", Codigos("\"")); // una comilla sola, mientras se escribe
         Assert.Equal("", Codigos($"\"B{U}\""));
         Assert.Contains("0 Productos encontrados.", Usuario("show ProductosHandler/OutConsultaText"));
         Assert.DoesNotContain("0 Productos encontrados.", Usuario("call ProductosHandler.LimpiarFiltros", "show ProductosHandler"));

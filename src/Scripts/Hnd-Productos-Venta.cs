@@ -178,7 +178,7 @@ public class POSProductosHandler : MonoBehaviour
 
     private bool MatchesWildcard(string input, string pattern)
     {
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length >= 2 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exact = pattern.Substring(1, pattern.Length - 2);
             string exactRegex = "^" + Regex.Escape(exact).Replace("\\*", ".*") + "$";

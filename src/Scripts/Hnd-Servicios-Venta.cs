@@ -195,7 +195,7 @@ public class POSServiciosHandler : MonoBehaviour
 
     private bool MatchesWildcard(string input, string pattern)
     {
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length >= 2 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exact = pattern.Substring(1, pattern.Length - 2);
             string exactRegex = "^" + Regex.Escape(exact).Replace("\\*", ".*") + "$";

@@ -206,7 +206,7 @@ public class ProductosHandler : MonoBehaviour
     {
         if (string.IsNullOrEmpty(input) || string.IsNullOrEmpty(pattern)) return false;
 
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length >= 2 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             // Extraer el contenido dentro de las comillas
             string word = pattern.Substring(1, pattern.Length - 2);
