@@ -99,7 +99,11 @@ public class ClientesHandler : MonoBehaviour
     public void ListarCliente()
     {
         LimpiarLista();
-        InicializarPaginacion(1);
+        paginacion = new Paginacion(1, elementosPorPagina);
+        totalElementosText.text = "1";
+        botonPaginaAnterior.interactable = false;
+        botonPaginaSiguiente.interactable = false;
+        ActualizarTextoPaginacion();
         if (DataManager.Instance.clienteConsultado != null)
         {
             var c = DataManager.Instance.clienteConsultado;
