@@ -339,12 +339,14 @@ public class ServicioOperadorHandler : MonoBehaviour
     public void SiguientePagina()
     {
         paginacion.SiguientePagina();
+        LimpiarListaOperadores();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
         paginacion.PaginaAnterior();
+        LimpiarListaOperadores();
         ActualizarPagina();
     }
 
