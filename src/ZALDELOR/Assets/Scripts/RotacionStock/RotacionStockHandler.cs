@@ -122,6 +122,9 @@ public class RotacionStockHandler : MonoBehaviour
         if (stockFiltrado.Count == 0)
         {
             OutText.text = "0 Movimientos encontrados en el período seleccionado.";
+            ActualizarTotalesStock();
+            InicializarPaginacion(0);
+            ActualizarTextoPaginacion();
             return;
         }
         else
@@ -146,6 +149,8 @@ public class RotacionStockHandler : MonoBehaviour
 
         botonPaginaAnterior.interactable = !paginacion.EsPrimeraPagina();
         botonPaginaSiguiente.interactable = !paginacion.EsUltimaPagina();
+
+        LimpiarLista(StockContent);
 
         for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), stockFiltrado.Count); i++)
         {
