@@ -611,8 +611,7 @@ public class PosHandler : MonoBehaviour
         // Asegúrate de no exceder el límite de la lista
         for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), ListaActual.Count); i++)
         {
-            Item item = new Item();
-            item = ListaActual[i];
+            Item item = ListaActual[i];
             CalcularValorItem(item);
             if (item.IdTipoItem == 3)
             {

@@ -131,18 +131,18 @@ public class CarroOTHandler : MonoBehaviour
 
 	private void OnEnable()
 	{
-        ((UnityEngine.Events.UnityEvent)botonPaginaSiguiente.onClick).AddListener(new UnityEngine.Events.UnityAction(SiguientePaginaGeneral));
-        ((UnityEngine.Events.UnityEvent)botonPaginaAnterior.onClick).AddListener(new UnityEngine.Events.UnityAction(PaginaAnteriorGeneral));
-        ((UnityEngine.Events.UnityEvent)botonPaginaSiguienteServicios.onClick).AddListener(new UnityEngine.Events.UnityAction(SiguientePaginaServicios));
-        ((UnityEngine.Events.UnityEvent)botonPaginaAnteriorServicios.onClick).AddListener(new UnityEngine.Events.UnityAction(PaginaAnteriorServicios));
+        botonPaginaSiguiente.onClick.AddListener(SiguientePaginaGeneral);
+        botonPaginaAnterior.onClick.AddListener(PaginaAnteriorGeneral);
+        botonPaginaSiguienteServicios.onClick.AddListener(SiguientePaginaServicios);
+        botonPaginaAnteriorServicios.onClick.AddListener(PaginaAnteriorServicios);
     }
 
 	private void OnDisable()
 	{
-        ((UnityEngine.Events.UnityEvent)botonPaginaSiguiente.onClick).RemoveListener(new UnityEngine.Events.UnityAction(SiguientePaginaGeneral));
-        ((UnityEngine.Events.UnityEvent)botonPaginaAnterior.onClick).RemoveListener(new UnityEngine.Events.UnityAction(PaginaAnteriorGeneral));
-        ((UnityEngine.Events.UnityEvent)botonPaginaSiguienteServicios.onClick).RemoveListener(new UnityEngine.Events.UnityAction(SiguientePaginaServicios));
-        ((UnityEngine.Events.UnityEvent)botonPaginaAnteriorServicios.onClick).RemoveListener(new UnityEngine.Events.UnityAction(PaginaAnteriorServicios));
+        botonPaginaSiguiente.onClick.RemoveListener(SiguientePaginaGeneral);
+        botonPaginaAnterior.onClick.RemoveListener(PaginaAnteriorGeneral);
+        botonPaginaSiguienteServicios.onClick.RemoveListener(SiguientePaginaServicios);
+        botonPaginaAnteriorServicios.onClick.RemoveListener(PaginaAnteriorServicios);
     }
 
 	public void SiguientePaginaGeneral()
@@ -216,13 +216,13 @@ public class CarroOTHandler : MonoBehaviour
 
 	public void BloquearEdicion()
 	{
-		((UnityEngine.UI.Selectable)ComentarioLista).interactable = false;
+		ComentarioLista.interactable = false;
 		PermitirEdicion = false;
 	}
 
 	public void HabilitarEdicion()
 	{
-		((UnityEngine.UI.Selectable)ComentarioLista).interactable = true;
+		ComentarioLista.interactable = true;
 		PermitirEdicion = true;
 	}
 
@@ -453,8 +453,8 @@ public class CarroOTHandler : MonoBehaviour
 		foreach (Item item in items)
 		{
 			item.DescuentoUnitario = item.PrecioUnitario * porcentaje / 100m;
-			item.DescuentoTotal = item.DescuentoUnitario * (decimal)item.Cantidad;
-			item.ValorTotal = item.PrecioUnitario * (decimal)item.Cantidad - item.DescuentoTotal.Value;
+			item.DescuentoTotal = item.DescuentoUnitario * item.Cantidad;
+			item.ValorTotal = item.PrecioUnitario * item.Cantidad - item.DescuentoTotal.Value;
 			if (item.ValorTotal < 0)
 			{
 				throw new System.Exception("El valor total no puede ser negativo.");
@@ -475,7 +475,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			item.DescuentoUnitario = 0m;
 			item.DescuentoTotal = 0m;
-			item.ValorTotal = item.PrecioUnitario * (decimal)item.Cantidad;
+			item.ValorTotal = item.PrecioUnitario * item.Cantidad;
 			if (item.ValorTotal < 0)
 			{
 				throw new System.Exception("El valor total no puede ser negativo.");
@@ -494,7 +494,7 @@ public class CarroOTHandler : MonoBehaviour
 		}
 		item.DescuentoUnitario = 0m;
 		item.DescuentoTotal = 0m;
-		item.ValorTotal = item.PrecioUnitario * (decimal)item.Cantidad - item.DescuentoTotal.Value;
+		item.ValorTotal = item.PrecioUnitario * item.Cantidad - item.DescuentoTotal.Value;
 		if (item.ValorTotal < 0)
 		{
 			throw new System.Exception("El valor total no puede ser negativo.");
@@ -518,8 +518,8 @@ public class CarroOTHandler : MonoBehaviour
 		}
 		decimal porcentaje = (decimal)descuentoActivoServicioViewModel.ProcentajeDescuento;
 		item.DescuentoUnitario = item.PrecioUnitario * porcentaje / 100m;
-		item.DescuentoTotal = item.DescuentoUnitario * (decimal)item.Cantidad;
-		item.ValorTotal = item.PrecioUnitario * (decimal)item.Cantidad - item.DescuentoTotal.Value;
+		item.DescuentoTotal = item.DescuentoUnitario * item.Cantidad;
+		item.ValorTotal = item.PrecioUnitario * item.Cantidad - item.DescuentoTotal.Value;
 		if (item.ValorTotal < 0)
 		{
 			throw new System.Exception("El valor total no puede ser negativo.");
@@ -630,7 +630,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			for (int indice = ItemsTransform.childCount - 1; indice >= 1; indice--)
 			{
-				UnityEngine.Object.Destroy(((UnityEngine.Component)ItemsTransform.GetChild(indice)).gameObject);
+				UnityEngine.Object.Destroy(ItemsTransform.GetChild(indice).gameObject);
 			}
 		}
 	}
@@ -641,7 +641,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			for (int indice = ItemsTransformServicios.childCount - 1; indice >= 1; indice--)
 			{
-				UnityEngine.Object.Destroy(((UnityEngine.Component)ItemsTransformServicios.GetChild(indice)).gameObject);
+				UnityEngine.Object.Destroy(ItemsTransformServicios.GetChild(indice).gameObject);
 			}
 		}
 	}
@@ -696,7 +696,7 @@ public class CarroOTHandler : MonoBehaviour
 
 	private void EstablecerColorFila(int index, FilaItem fila)
 	{
-		((UnityEngine.UI.Graphic)fila.Background).color = ((index % 2 == 0) ? evenColor : oddColor);
+		fila.Background.color = ((index % 2 == 0) ? evenColor : oddColor);
 	}
 
 	private void EliminarItemDelCarro(Item item)
@@ -716,8 +716,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			return;
 		}
-		Item encontrado = new Item();
-		encontrado = (idUbicacionStock.HasValue ? System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdTipoItem == tipo && item.IdUbicacionStock == idUbicacionStock) : System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdTipoItem == tipo));
+		Item encontrado = (idUbicacionStock.HasValue ? System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdTipoItem == tipo && item.IdUbicacionStock == idUbicacionStock) : System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdTipoItem == tipo));
 		if (encontrado != null)
 		{
 			encontrado.Cantidad++;
@@ -737,8 +736,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			return;
 		}
-		Item encontrado = new Item();
-		encontrado = (idUbicacionStock.HasValue ? System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdUbicacionStock == idUbicacionStock) : System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdTipoItem == tipo));
+		Item encontrado = (idUbicacionStock.HasValue ? System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdUbicacionStock == idUbicacionStock) : System.Linq.Enumerable.FirstOrDefault(ListaActual, (Item item) => item.Codigo == idItem && item.IdTipoItem == tipo));
 		if (encontrado != null)
 		{
 			encontrado.Cantidad--;
@@ -764,7 +762,7 @@ public class CarroOTHandler : MonoBehaviour
 		{
 			for (int indice = ItemsTransform.childCount - 1; indice >= 1; indice--)
 			{
-				UnityEngine.Object.Destroy(((UnityEngine.Component)ItemsTransform.GetChild(indice)).gameObject);
+				UnityEngine.Object.Destroy(ItemsTransform.GetChild(indice).gameObject);
 			}
 		}
 	}
@@ -772,8 +770,8 @@ public class CarroOTHandler : MonoBehaviour
 	public void CalcularValorItem(Item item)
 	{
 		decimal precioConDescuento = item.PrecioUnitario - item.DescuentoUnitario.Value;
-		item.DescuentoTotal = item.DescuentoUnitario.Value * (decimal)item.Cantidad;
-		item.ValorTotal = precioConDescuento * (decimal)item.Cantidad;
+		item.DescuentoTotal = item.DescuentoUnitario.Value * item.Cantidad;
+		item.ValorTotal = precioConDescuento * item.Cantidad;
 	}
 
 	public void SwipeToModifyMode()
