@@ -257,12 +257,12 @@ using UnityEngine.UI;
 
         public void PopulateCliente(int tipoCliente, string rutCliente)
         {
-            if(tipoCliente == 1003)
+            if(tipoCliente == (int)tipo_cliente.Particular)
             {
                 ClienteOTH.consultarCliente.ConsultarPersona(rutCliente);
                 return;
             }
-            if(tipoCliente == 1004)
+            if(tipoCliente == (int)tipo_cliente.Empresa)
             {
                 ClienteOTH.consultarCliente.ConsultarEmpresa(rutCliente);
                 return;

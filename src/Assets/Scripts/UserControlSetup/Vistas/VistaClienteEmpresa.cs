@@ -175,7 +175,7 @@ public class VistaClienteEmpresa : MonoBehaviour
             clienteIngresado.giro = Giro;
 
             
-        clienteIngresado.id_tipoCliente = 1004;
+        clienteIngresado.id_tipoCliente = (int)tipo_cliente.Empresa;
         clienteIngresado.direccion = Calle;
         clienteIngresado.comuna = Comuna;
         clienteIngresado.ciudad = Ciudad;

@@ -170,7 +170,7 @@ public class VistaClienteParticular : MonoBehaviour
         }
 
             
-        clienteIngresado.id_tipoCliente = 1003;
+        clienteIngresado.id_tipoCliente = (int)tipo_cliente.Particular;
         clienteIngresado.direccion = Calle;
         clienteIngresado.comuna = Comuna;
         clienteIngresado.ciudad = Ciudad;
