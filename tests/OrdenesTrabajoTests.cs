@@ -166,6 +166,16 @@ public class OrdenesTrabajoTests : Escena
     }
 
     [Fact]
+    public void ElEstadoDeUnServicioRepetidoQuedaEnSuPropiaFila()
+    {
+        Preparar();
+        int n = OTGuardada();
+        Usuario(L(AbrirOT(n), Servicio(srv2), Servicio(srv2), Operador(2), Operador(3),
+            "set Fila_ServicioOperador(Clone)#2.EstadoServicio Realizado", "set Fila_ServicioOperador(Clone)#3.EstadoServicio En Progreso", "call OTHandler.GenerarOT", "wait"));
+        Assert.Equal(new[] { (srv1, 1), (srv2, 2), (srv2, 4) }.OrderBy(x => x), Datos.operadoresConsultados.Select(o => (o.IdServicio, o.IdEstadoServicio)).OrderBy(x => x));
+    }
+
+    [Fact]
     public void ElCarroDeUnaOTSeGuardaSeListaYSeAbreEnUnaOTNuevaQueAlGuardarseDescuentaSuStock()
     {
         Preparar();

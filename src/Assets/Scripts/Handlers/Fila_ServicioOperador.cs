@@ -33,6 +33,7 @@ public class Fila_ServicioOperador : MonoBehaviour
 
     public void ActualizarEstadoServicio()
     {
+        DataManager.Instance.InstanciaOperador = InstanciaId;
         ActualizarEstadoOT.Raise(idServicio, EstadoServicio.value + 1); 
     }
 

@@ -93,7 +93,10 @@ public class ServicioOperadorHandler : MonoBehaviour
 
     public void ActualizarEstadoServicio(int idServicio, int estado)
     {
-        var operadorServicio = operadoresActuales.FirstOrDefault(o => o.IdServicio == idServicio);
+        // La fila que cambio su estado (idServicio e InstanciaId), asi un servicio repetido no escribe en la primera
+        var operadorServicio = ItemsTransform
+            .GetComponentsInChildren<Fila_ServicioOperador>()
+            .LastOrDefault(f => f.idServicio == idServicio && f.InstanciaId == DataManager.Instance.InstanciaOperador)?._operadorServicio;
 
         if (operadorServicio != null)
         {
